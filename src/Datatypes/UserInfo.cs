@@ -65,7 +65,7 @@ namespace Welveno.Datatypes
 			{
 				status = XmlRpcStatusEnum.SUCCESSFUL;
 
-				name = System.Convert.ToString(xmlRpcStruct[BUSINESS_NAME_KEY]);
+				name = System.Convert.ToString(xmlRpcStruct[NAME_KEY]);
 				businessName = System.Convert.ToString(xmlRpcStruct[BUSINESS_NAME_KEY]);
 				userEmail = System.Convert.ToString(xmlRpcStruct[USER_EMAIL_KEY]);
 				primaryPhone = System.Convert.ToString(xmlRpcStruct[PRIMARY_PHONE_KEY]);

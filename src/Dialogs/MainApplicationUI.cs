@@ -4,6 +4,7 @@ using CookComputing.XmlRpc;
 using System.Threading;
 using Welveno.Preferences;
 using Welveno.Datatypes;
+using Welveno.Enums;
 using Welveno.XMLRPC;
 using Welveno.Logging;
 using System.Net;
@@ -208,7 +209,7 @@ namespace Welveno.Dialogs
 				
 				XmlRpcStruct response = EvbeBexClient.Instance.getVersionInfo();
 				
-				if (Convert.ToInt32(response["Status"]) == (int) Status.SUCCESS)
+				if (Convert.ToInt32(response["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL)
 				{
 					string downloadLink = (string) response["HTTPDownload"];
 					
@@ -1106,7 +1107,7 @@ namespace Welveno.Dialogs
                 {
                     XmlRpcStruct response = EvbeBexClient.Instance.validateUser(pref.Username, pref.Password);
 
-                    if (Convert.ToInt32(response["Status"]) == (int)Status.SUCCESS)
+                    if (Convert.ToInt32(response["Status"]) == (int)XmlRpcStatusEnum.SUCCESSFUL)
                     {
                         accountInfo = UserInfo.toUserInfo(response);
                         // Keeps the "Logging in..." hint visible for at least 2000 ms. If

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Globalization;
 
 using Welveno.Datatypes;
-using Welveno.Dialogs.GlobalForms;
+using static Welveno.Dialogs.GlobalForms;
 using Welveno.Dialogs;
 using Welveno.XMLRPC;
 

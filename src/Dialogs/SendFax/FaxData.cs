@@ -295,8 +295,7 @@ namespace Welveno.Dialogs.SendFax
             SupportedCountry match = null;
             SupportedCountry supportedCountryToTest = null;
 
-            // When nothing matches, the loop leaves supportedCountryToTest on the last entry, and
-            // that entry is what gets returned, not null; countryIndex is then left unchanged.
+            // When nothing matches, null is returned and countryIndex is left unchanged.
             for(int i = 0; i < this.supportedCountries.Length; ++i) 
             {
                 supportedCountryToTest = this.supportedCountries[i];
@@ -324,8 +323,7 @@ namespace Welveno.Dialogs.SendFax
             }
             else
             {
-
-                return supportedCountryToTest;
+                return null;
             }
         }
 

@@ -210,6 +210,7 @@ namespace Welveno.Dialogs.SendFax
             this.emailBox.Size = new System.Drawing.Size(288, 20);
             this.emailBox.TabIndex = 2;
             this.emailBox.Leave += new System.EventHandler(this.emailBox_Leave);
+            this.emailBox.TextChanged += new System.EventHandler(this.emailBox_TextChanged);
             // 
             // nameBox
             // 
@@ -413,6 +414,7 @@ namespace Welveno.Dialogs.SendFax
 
 			if (d.SupportedCountries != null) 
 			{
+				countryComboBox.Items.Clear();
 				foreach (Welveno.Datatypes.SupportedCountry country in d.SupportedCountries) 
 				{
 					countryComboBox.Items.Add(country.Country + " (+" + country.CountryCode + ")");

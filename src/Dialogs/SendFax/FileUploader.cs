@@ -97,6 +97,21 @@ namespace Welveno.Dialogs.SendFax
 			}				
         }
 
+		/// <summary>
+		/// Takes the files from FaxData and gives each a unique name in the upload account's home;
+		/// the extension stays so the service can tell the file type.
+		/// </summary>
+		private void generateRemoteFileNames()
+		{
+			localFiles = FaxData.instance().FileList;
+			remoteFiles = new string[localFiles.Length];
+			for (int i = 0; i < localFiles.Length; i++)
+			{
+				remoteFiles[i] = Guid.NewGuid().ToString("N") + Path.GetExtension(localFiles[i]);
+			}
+			uploadedCount = 0;
+		}
+
 		private void setupSCPClient()
 		{
 			scpClient = new Scp(host, UserPreferences.instance().ClientName); 

@@ -315,6 +315,7 @@ namespace Welveno.Dialogs.SendFax
 			{
 				filterExtensions[x] = "*." + filterExtensions[x];
 			}
+			selectFileToFaxFileDialog.Filter = "Supported files|" + String.Join(";", filterExtensions);
 			
 			selectFileToFaxFileDialog.ShowDialog(this);	
 		}
@@ -350,9 +351,9 @@ namespace Welveno.Dialogs.SendFax
 				{
 					String[] itemData = new String[3];
 					itemData[0] = info.Name;
-					// Whole KB, rounded down: 2,560,000 bytes shows "2,500 KB". A file under 1024
-					// bytes shows " KB" with no digits, because "#" prints nothing for zero.
-					itemData[1] = (info.Length/1024).ToString("#,###,### KB");
+					// Whole KB, rounded down: 2,560,000 bytes shows "2,500 KB", and a file under
+					// 1024 bytes shows "0 KB".
+					itemData[1] = (info.Length/1024).ToString("#,###,##0 KB");
 					itemData[2] = info.DirectoryName;
 
 					ListViewItem item = new System.Windows.Forms.ListViewItem(itemData);

@@ -105,12 +105,12 @@ namespace Welveno.Dialogs.SendFax
 		}
 
 		/// <summary>
-		/// Resumes from the shared progress stage: NONE uploads first, READY_TO_CONVERT reconverts
+		/// Resumes from the shared progress stage: READY_TO_UPLOAD uploads first, READY_TO_CONVERT reconverts
 		/// the files already uploaded, and any other stage skips straight to preview or delivery.
 		/// </summary>
 		private void uploadfiles()
 		{
-			if(FaxData.instance().CurrentProgress == FaxProgressEnum.NONE)
+			if(FaxData.instance().CurrentProgress == FaxProgressEnum.READY_TO_UPLOAD)
 			{
 				this.Controls.Add(fileUploader);
 				this.fileUploader.BringToFront();
@@ -417,7 +417,7 @@ namespace Welveno.Dialogs.SendFax
 
 		private void SendFaxForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
-			// Clears the shared fax state so the next fax starts again at NONE.
+			// Clears the shared fax state so the next fax starts again at READY_TO_UPLOAD.
 			FaxData.instance().reset();
 		}
 
