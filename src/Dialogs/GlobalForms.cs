@@ -1,4 +1,4 @@
-using System.Runtime.CompilerServices;
+using System;
 using Welveno.Dialogs.AddFaxCredit;
 using Welveno.Dialogs.CreateNewAccount;
 using Welveno.Dialogs.SendFax;
@@ -32,118 +32,148 @@ namespace Welveno.Dialogs
 
         public static SetupNewAccountForm SetupAccountFrm
         {
-            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
-                if (setupAccountFrm == null || setupAccountFrm.IsDisposed)
-                    setupAccountFrm = new SetupNewAccountForm();
-                return setupAccountFrm;
+                return onUiThread(() =>
+                {
+                    if (setupAccountFrm == null || setupAccountFrm.IsDisposed)
+                        setupAccountFrm = new SetupNewAccountForm();
+                    return setupAccountFrm;
+                });
             }
         }
 
         public static SelectFilesToFaxPage SelectFilesToFaxFrm
         {
-            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
-                if (selectFilesToFaxFrm == null || selectFilesToFaxFrm.IsDisposed)
-                    selectFilesToFaxFrm = new SelectFilesToFaxPage();
-                return selectFilesToFaxFrm;
+                return onUiThread(() =>
+                {
+                    if (selectFilesToFaxFrm == null || selectFilesToFaxFrm.IsDisposed)
+                        selectFilesToFaxFrm = new SelectFilesToFaxPage();
+                    return selectFilesToFaxFrm;
+                });
             }
         }
 
         public static FaxInfoForm FaxInfoFrm
         {
-            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
-                if (faxInfoFrm == null || faxInfoFrm.IsDisposed)
-                    faxInfoFrm = new FaxInfoForm();
-                return faxInfoFrm;
+                return onUiThread(() =>
+                {
+                    if (faxInfoFrm == null || faxInfoFrm.IsDisposed)
+                        faxInfoFrm = new FaxInfoForm();
+                    return faxInfoFrm;
+                });
             }
         }
 
         public static SendFaxForm SendFaxFrm
         {
-            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
-                if (sendFaxFrm == null || sendFaxFrm.IsDisposed)
-                    sendFaxFrm = new SendFaxForm();
-                return sendFaxFrm;
+                return onUiThread(() =>
+                {
+                    if (sendFaxFrm == null || sendFaxFrm.IsDisposed)
+                        sendFaxFrm = new SendFaxForm();
+                    return sendFaxFrm;
+                });
             }
         }
 
         public static AddFaxItCreditForm AddFaxItCreditFrm
         {
-            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
-                if (addFaxItCreditFrm == null || addFaxItCreditFrm.IsDisposed)
-                    addFaxItCreditFrm = new AddFaxItCreditForm();
-                return addFaxItCreditFrm;
+                return onUiThread(() =>
+                {
+                    if (addFaxItCreditFrm == null || addFaxItCreditFrm.IsDisposed)
+                        addFaxItCreditFrm = new AddFaxItCreditForm();
+                    return addFaxItCreditFrm;
+                });
             }
         }
 
         public static PreferencesForm PreferencesFrm
         {
-            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
-                if (preferencesFrm == null || preferencesFrm.IsDisposed)
-                    preferencesFrm = new PreferencesForm();
-                return preferencesFrm;
+                return onUiThread(() =>
+                {
+                    if (preferencesFrm == null || preferencesFrm.IsDisposed)
+                        preferencesFrm = new PreferencesForm();
+                    return preferencesFrm;
+                });
             }
         }
 
         public static ViewMyFaxesForm ViewMyFaxesFrm
         {
-            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
-                if (viewMyFaxesFrm == null || viewMyFaxesFrm.IsDisposed)
-                    viewMyFaxesFrm = new ViewMyFaxesForm();
-                return viewMyFaxesFrm;
+                return onUiThread(() =>
+                {
+                    if (viewMyFaxesFrm == null || viewMyFaxesFrm.IsDisposed)
+                        viewMyFaxesFrm = new ViewMyFaxesForm();
+                    return viewMyFaxesFrm;
+                });
             }
         }
 
         public static ChangePasswordForm ChangePasswordFrm
         {
-            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
-                if (changePasswordFrm == null || changePasswordFrm.IsDisposed)
-                    changePasswordFrm = new ChangePasswordForm();
-                return changePasswordFrm;
+                return onUiThread(() =>
+                {
+                    if (changePasswordFrm == null || changePasswordFrm.IsDisposed)
+                        changePasswordFrm = new ChangePasswordForm();
+                    return changePasswordFrm;
+                });
             }
         }
 
         public static TermsAndConditionsForm TermsAndConditionsFrm
         {
-            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
-                if (termsAndConditionsFrm == null || termsAndConditionsFrm.IsDisposed)
-                    termsAndConditionsFrm = new TermsAndConditionsForm();
-                return termsAndConditionsFrm;
+                return onUiThread(() =>
+                {
+                    if (termsAndConditionsFrm == null || termsAndConditionsFrm.IsDisposed)
+                        termsAndConditionsFrm = new TermsAndConditionsForm();
+                    return termsAndConditionsFrm;
+                });
             }
         }
 
         public static SupportedFilesForm SupportedFilesFrm
         {
-            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
-                if (supportedFilesFrm == null || supportedFilesFrm.IsDisposed)
-                    supportedFilesFrm = new SupportedFilesForm();
-                return supportedFilesFrm;
+                return onUiThread(() =>
+                {
+                    if (supportedFilesFrm == null || supportedFilesFrm.IsDisposed)
+                        supportedFilesFrm = new SupportedFilesForm();
+                    return supportedFilesFrm;
+                });
             }
+        }
+
+        /// <summary>
+        /// Forms are made on the main window's thread, which runs their messages; the download
+        /// thread reads these properties too.
+        /// </summary>
+        private static T onUiThread<T>(Func<T> get)
+        {
+            if (mainApplicationUIFrm != null && mainApplicationUIFrm.InvokeRequired)
+                return (T) mainApplicationUIFrm.Invoke(get);
+            return get();
         }
 
         /// <summary>
         /// A new fax starts with new select-files, fax-info and send forms.
         /// </summary>
-        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void RecreateSendFaxForms()
         {
             selectFilesToFaxFrm = new SelectFilesToFaxPage();
@@ -151,13 +181,11 @@ namespace Welveno.Dialogs
             sendFaxFrm = new SendFaxForm();
         }
 
-        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void RecreateFaxInfoForm()
         {
             faxInfoFrm = new FaxInfoForm();
         }
 
-        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void RecreateAddFaxItCreditForm()
         {
             addFaxItCreditFrm = new AddFaxItCreditForm();
@@ -167,7 +195,6 @@ namespace Welveno.Dialogs
         /// After a registration the main window logs in with the new account, and the preferences
         /// form, which shows the account, is made again.
         /// </summary>
-        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void NewAccountSetup()
         {
             mainApplicationUIFrm.StartSetupCurrentUserInfoThread();

@@ -103,13 +103,17 @@ namespace Welveno.Tests
 
         public static object Call(object target, string method, params object[] args)
         {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            Type[] types = Array.ConvertAll(args, a => a.GetType());
+            for (Type type = target is Type ? (Type) target : target.GetType(); type != null; type = type.BaseType)
             {
-                MethodInfo info = type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                BindingFlags flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly;
+                MethodInfo info = type.GetMethod(method, flags, null, types, null);
+                if (info == null && Array.FindAll(type.GetMethods(flags), m => m.Name == method).Length == 1)
+                    info = type.GetMethod(method, flags);
                 if (info != null)
-                    return info.Invoke(target, args);
+                    return info.Invoke(target is Type ? null : target, args);
             }
-            throw new MissingMethodException(target.GetType().Name, method);
+            throw new MissingMethodException(target.ToString(), method);
         }
 
         /// <summary>
