@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Welveno.Dialogs;
+using Welveno.Dialogs.SendFax;
+using Xunit;
+
+namespace Welveno.Tests
+{
+    [Collection("Welveno")]
+    public class SendFaxTests
+    {
+        private ProgramFixture program;
+
+        public SendFaxTests(ProgramFixture program)
+        {
+            this.program = program;
+        }
+
+        public static string NewFile(string name, string content)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, name);
+            File.WriteAllText(path, content);
+            return path;
+        }
+
+        private void fillFaxInfo(FaxInfoForm form, string name, string email, string number, string subject)
+        {
+            program.OnUi(() =>
+            {
+                ProgramFixture.Get<TextBox>(form, "nameBox").Text = name;
+                ProgramFixture.Get<TextBox>(form, "emailBox").Text = email;
+                ProgramFixture.Get<TextBox>(form, "numberBox").Text = number;
+                ProgramFixture.Get<TextBox>(form, "subjectBox").Text = subject;
+            });
+        }
+
+        [Fact]
+        public void FaxGoesFromTheSendFaxIconToTheQueuedSummary()
+        {
+            string content = "Dear Bob, " + Guid.NewGuid();
+            string file = NewFile("letter.txt", content);
+
+            program.Click(ProgramFixture.Get<PictureBox>(program.Main, "sendFaxIcon"));
+            SelectFilesToFaxPage select = ProgramFixture.WaitForVisible<SelectFilesToFaxPage>();
+            program.OnUi(() => ProgramFixture.Call(select, "addToFileList", (object) new[] {file}));
+            Button next = ProgramFixture.Get<Button>(select, "nextButton");
+            Assert.True(next.Enabled);
+            program.Post(next.PerformClick);
+
+            FaxInfoForm info = ProgramFixture.WaitForVisible<FaxInfoForm>();
+            fillFaxInfo(info, "Bob Receiver", "bob@example.com", "7654321", "Letter");
+            program.OnUi(() => ProgramFixture.Get<ComboBox>(info, "countryComboBox").SelectedItem = "United Kingdom (+44)");
+            Assert.True(ProgramFixture.Get<Button>(info, "nextButton").Enabled);
+            program.Post(ProgramFixture.Get<Button>(info, "nextButton").PerformClick);
+
+            SendFaxForm send = ProgramFixture.WaitForVisible<SendFaxForm>();
+            program.Post(ProgramFixture.Get<Button>(send, "sendButton").PerformClick);
+            Label summary = ProgramFixture.Get<Label>(send, "summaryBox");
+            ProgramFixture.WaitFor(() => summary.Text.Length > 0);
+
+            Assert.StartsWith("Congratulations - your fax has been queued for delivery", summary.Text);
+            Assert.Contains("Fax Number - +44 7654321", summary.Text);
+            string[] uploaded = ProgramFixture.Get<FileUploader>(send, "fileUploader").getRemoteFileNames();
+            Assert.Equal(content, File.ReadAllText(Path.Combine(ProgramFixture.UploadHome, uploaded[0])));
+            Assert.Equal(1, FaxData.instance().CalculatedCost.PagesUploaded);
+            program.Post(ProgramFixture.Get<Button>(send, "sendButton").PerformClick);
+            ProgramFixture.WaitFor(() => !send.Visible);
+        }
+
+        [Fact]
+        public void UnsupportedFileIsRefused()
+        {
+            string file = NewFile("drawing.xyz", "not a document");
+            SelectFilesToFaxPage select = GlobalForms.SelectFilesToFaxFrm;
+
+            program.Post(() => ProgramFixture.Call(select, "addToFileList", (object) new[] {file}));
+
+            Assert.Equal("Files with extension .xyz are not supported", ProgramFixture.AnswerMessageBox()[1]);
+            Assert.Empty(ProgramFixture.Get<ListView>(select, "fileList").Items);
+        }
+
+        [Fact]
+        public void NextNeedsRecipientValidEmailNumberAndSubject()
+        {
+            // The form checks its inputs while it is shown.
+            FaxInfoForm info = GlobalForms.FaxInfoFrm;
+            Button next = ProgramFixture.Get<Button>(info, "nextButton");
+            program.OnUi(info.Show);
+
+            fillFaxInfo(info, "Bob", "", "7654321", "Letter");
+            Assert.True(next.Enabled);
+            fillFaxInfo(info, "Bob", "bob@example", "7654321", "Letter");
+            Assert.False(next.Enabled);
+            fillFaxInfo(info, "Bob", "bob@example.com", "123", "Letter");
+            Assert.False(next.Enabled);
+            fillFaxInfo(info, "Bob", "bob@example.com", "76-54321", "Letter");
+            Assert.False(next.Enabled);
+            fillFaxInfo(info, " ", "bob@example.com", "7654321", "Letter");
+            Assert.False(next.Enabled);
+            fillFaxInfo(info, "Bob", "bob@example.com", "7654321", "");
+            Assert.False(next.Enabled);
+            program.OnUi(info.Hide);
+        }
+    }
+}
