@@ -48,6 +48,8 @@ namespace Welveno.Tests
             ui.IsBackground = true;
             ui.Start();
             WaitFor(() => GlobalForms.MainApplicationUIFrm != null && GlobalForms.MainApplicationUIFrm.IsHandleCreated);
+            // The login thread has ended once Setup Account is enabled.
+            WaitFor(() => Get<PictureBox>(Main, "setupAccountIcon").Enabled);
         }
 
         public MainApplicationUI Main
