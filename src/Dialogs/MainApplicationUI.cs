@@ -228,19 +228,23 @@ namespace Welveno.Dialogs
 					{
 						Logger.log(LogType.INFO,"Current version is " + MainApplicationUI.AppVersion + ", latest available version is " + version);
 
-						// The main window is hidden before the update dialog is shown.
-						this.Hide();
-						
-						if (requiredUpdate)
+						// The main window is hidden before the update dialog is shown, both on the
+						// window's own thread, which runs their messages.
+						this.Invoke((MethodInvoker) delegate
 						{
-							AutoUpgradeForm autoUpgradeForm = new AutoUpgradeForm(downloadLink);
-							autoUpgradeForm.ShowDialog(this);
-						}
-						else
-						{
-							NewVersionAvailableForm aNewVersionAvailableForm = new NewVersionAvailableForm(downloadLink);
-							aNewVersionAvailableForm.ShowDialog(this);
-						}
+							this.Hide();
+							
+							if (requiredUpdate)
+							{
+								AutoUpgradeForm autoUpgradeForm = new AutoUpgradeForm(downloadLink);
+								autoUpgradeForm.ShowDialog(this);
+							}
+							else
+							{
+								NewVersionAvailableForm aNewVersionAvailableForm = new NewVersionAvailableForm(downloadLink);
+								aNewVersionAvailableForm.ShowDialog(this);
+							}
+						});
 					}
 					else
 					{

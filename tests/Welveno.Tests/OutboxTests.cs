@@ -50,7 +50,10 @@ namespace Welveno.Tests
         {
             program.OnUi(() => GlobalForms.ViewMyFaxesFrm.Hide());
             program.Click(ProgramFixture.Get<PictureBox>(program.Main, "myFaxesIcon"));
-            return ProgramFixture.WaitForVisible<ViewMyFaxesForm>();
+            ViewMyFaxesForm outbox = ProgramFixture.WaitForVisible<ViewMyFaxesForm>();
+            // The list fills as the form shows, before the UI thread takes the next call.
+            program.OnUi(() => { });
+            return outbox;
         }
 
         private static ListView list(ViewMyFaxesForm outbox)

@@ -24,7 +24,9 @@ namespace Welveno.Tests
             program.Click(ProgramFixture.Get<PictureBox>(program.Main, "purchaseCreditIcon"));
             AddFaxItCreditForm credit = ProgramFixture.WaitForVisible<AddFaxItCreditForm>();
             ProgramFixture.WaitFor(() => ProgramFixture.Get<Label>(credit, "balanceLabel").Text == "$0.00");
-            Assert.Equal("$25.00 ($2.50 Bonus Credit)", ProgramFixture.Get<ComboBox>(credit, "amountsComboBox").Text);
+            ComboBox amounts = ProgramFixture.Get<ComboBox>(credit, "amountsComboBox");
+            Assert.Equal("$25.00 ($2.50 Bonus Credit)", amounts.Items[1]);
+            Assert.Equal(UserPreferences.instance().TopUpAmountIndex, amounts.SelectedIndex);
             program.OnUi(() =>
             {
                 ProgramFixture.Get<TextBox>(credit, "nameTextbox").Text = "Ada Card Holder";

@@ -1,0 +1,89 @@
+using System;
+using System.Windows.Forms;
+using CookComputing.XmlRpc;
+using Welveno.Dialogs;
+using Welveno.Dialogs.AddFaxCredit;
+using Welveno.Dialogs.CreateNewAccount;
+using Welveno.Preferences;
+using Welveno.XMLRPC;
+using Xunit;
+
+namespace Welveno.Tests
+{
+    [Collection("Welveno")]
+    public class SetupAccountTests
+    {
+        private ProgramFixture program;
+
+        public SetupAccountTests(ProgramFixture program)
+        {
+            this.program = program;
+        }
+
+        private SetupNewAccountForm openSetup()
+        {
+            program.Click(ProgramFixture.Get<PictureBox>(program.Main, "setupAccountIcon"));
+            return ProgramFixture.WaitForVisible<SetupNewAccountForm>();
+        }
+
+        private void fill(SetupNewAccountForm setup, string username, string password, string confirmPassword)
+        {
+            program.OnUi(() =>
+            {
+                ProgramFixture.Get<TextBox>(setup, "nameTextbox").Text = "Grace Newcomer";
+                ProgramFixture.Get<TextBox>(setup, "userTextbox").Text = username;
+                ProgramFixture.Get<TextBox>(setup, "passTextbox").Text = password;
+                ProgramFixture.Get<TextBox>(setup, "confirmPassTextbox").Text = confirmPassword;
+                ProgramFixture.Get<TextBox>(setup, "emailTextbox").Text = "grace@example.com";
+                ProgramFixture.Get<TextBox>(setup, "confirmEmailTextbox").Text = "grace@example.com";
+                ProgramFixture.Get<TextBox>(setup, "phoneTextbox").Text = "5550000";
+                ProgramFixture.Get<TextBox>(setup, "businessTextbox").Text = "Newcomer Inc";
+                ProgramFixture.Get<CheckBox>(setup, "tandcCheckbox").Checked = true;
+            });
+        }
+
+        [Fact]
+        public void NewAccountIsRegisteredSavedAndLoggedIn()
+        {
+            string username = "grace" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            SetupNewAccountForm setup = openSetup();
+            program.Post(() => ProgramFixture.Call(ProgramFixture.Get<LinkLabel>(setup, "termsAndConditionsLink"), "OnLinkClicked",
+                new LinkLabelLinkClickedEventArgs(null)));
+            TermsAndConditionsForm terms = ProgramFixture.WaitForVisible<TermsAndConditionsForm>();
+            Assert.Equal(EvbeBexClient.Instance.getTermsAndConditions()["TandC"], terms.TermsAndConditions);
+            program.OnUi(terms.Hide);
+            fill(setup, username, "secret", "secret");
+
+            program.Post(ProgramFixture.Get<Button>(setup, "createAccountButton").PerformClick);
+
+            Assert.Equal("Account Created", ProgramFixture.AnswerMessageBox()[0]);
+            AddFaxItCreditForm credit = ProgramFixture.WaitForVisible<AddFaxItCreditForm>();
+            UserPreferences prefs = UserPreferences.instance();
+            prefs.reloadSettings();
+            Assert.Equal(username, prefs.Username);
+            Assert.Equal("secret", prefs.Password);
+            ProgramFixture.WaitFor(() => program.Main.Text == "Welveno - Grace Newcomer");
+            program.OnUi(credit.Hide);
+        }
+
+        [Fact]
+        public void SetupRefusesMismatchedPasswordsAndATakenUsername()
+        {
+            string current = UserPreferences.instance().Username;
+            SetupNewAccountForm setup = openSetup();
+
+            fill(setup, "grace" + Guid.NewGuid().ToString("N").Substring(0, 8), "secret", "secret2");
+            program.Post(ProgramFixture.Get<Button>(setup, "createAccountButton").PerformClick);
+            string[] shown = ProgramFixture.AnswerMessageBox();
+            Assert.Equal("Account Creation Failed", shown[0]);
+            Assert.Contains("(1) Passwords do not match", shown[1]);
+
+            fill(setup, current, "secret", "secret");
+            program.Post(ProgramFixture.Get<Button>(setup, "createAccountButton").PerformClick);
+            Assert.Equal(new[] {"Error Creating Account", "The username '" + current + "' is already taken"}, ProgramFixture.AnswerMessageBox());
+
+            Assert.Equal(current, UserPreferences.instance().Username);
+            program.OnUi(setup.Hide);
+        }
+    }
+}
