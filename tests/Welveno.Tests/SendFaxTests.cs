@@ -37,12 +37,11 @@ namespace Welveno.Tests
             });
         }
 
-        [Fact]
-        public void FaxGoesFromTheSendFaxIconToTheQueuedSummary()
+        /// <summary>
+        /// Goes through the wizard from the main window's Send Fax icon to the send step.
+        /// </summary>
+        private SendFaxForm openSendStep(string file)
         {
-            string content = "Dear Bob, " + Guid.NewGuid();
-            string file = NewFile("letter.txt", content);
-
             program.Click(ProgramFixture.Get<PictureBox>(program.Main, "sendFaxIcon"));
             SelectFilesToFaxPage select = ProgramFixture.WaitForVisible<SelectFilesToFaxPage>();
             program.OnUi(() => ProgramFixture.Call(select, "addToFileList", (object) new[] {file}));
@@ -55,8 +54,15 @@ namespace Welveno.Tests
             program.OnUi(() => ProgramFixture.Get<ComboBox>(info, "countryComboBox").SelectedItem = "United Kingdom (+44)");
             Assert.True(ProgramFixture.Get<Button>(info, "nextButton").Enabled);
             program.Post(ProgramFixture.Get<Button>(info, "nextButton").PerformClick);
+            return ProgramFixture.WaitForVisible<SendFaxForm>();
+        }
 
-            SendFaxForm send = ProgramFixture.WaitForVisible<SendFaxForm>();
+        [Fact]
+        public void FaxGoesFromTheSendFaxIconToTheQueuedSummary()
+        {
+            string content = "Dear Bob, " + Guid.NewGuid();
+            SendFaxForm send = openSendStep(NewFile("letter.txt", content));
+
             program.Post(ProgramFixture.Get<Button>(send, "sendButton").PerformClick);
             Label summary = ProgramFixture.Get<Label>(send, "summaryBox");
             ProgramFixture.WaitFor(() => summary.Text.Length > 0);
@@ -68,6 +74,21 @@ namespace Welveno.Tests
             Assert.Equal(1, FaxData.instance().CalculatedCost.PagesUploaded);
             program.Post(ProgramFixture.Get<Button>(send, "sendButton").PerformClick);
             ProgramFixture.WaitFor(() => !send.Visible);
+        }
+
+        [Fact]
+        public void PreviewThatCannotOpenIsReportedAndWelvenoGoesOn()
+        {
+            SendFaxForm send = openSendStep(NewFile("letter.txt", "Preview me"));
+            program.OnUi(() => ProgramFixture.Get<CheckBox>(send, "previewCheckBox").Checked = true);
+
+            // The preview opens a web page, which Mono cannot do here.
+            program.Post(ProgramFixture.Get<Button>(send, "sendButton").PerformClick);
+
+            Assert.Equal("Fax Preparation Error", ProgramFixture.AnswerMessageBox()[0]);
+            Assert.Equal(FaxProgressEnum.READY_TO_SEND, FaxData.instance().CurrentProgress);
+            Assert.True(program.OnUi(() => program.Main.IsHandleCreated));
+            program.OnUi(send.Hide);
         }
 
         [Fact]
