@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using Welveno.Datatypes;
+using Welveno.Enums;
 using Welveno.Preferences;
 using Welveno.XMLRPC;
 
@@ -68,7 +69,7 @@ namespace Welveno.Dialogs.SendFax
 				int countryId = data.SupportedCountries[data.CountryIndex].CountryId;
 				data.CalculatedCost = CalculatedFaxCost.toCalculatedFaxCost(EvbeBexClient.Instance.calculateFaxCost(
 					prefs.Username, prefs.Password, countryId, data.FaxNumber, data.PreparedFaxInfo.PreparedFile));
-				if (data.CalculatedCost.Error != null)
+				if (data.CalculatedCost.Status != XmlRpcStatusEnum.SUCCESSFUL)
 				{
 					form.Invoke(form.fileConverted, new object[] {false, data.CalculatedCost.Error});
 					return;
