@@ -236,18 +236,25 @@ namespace Welveno.Dialogs
 		}
 
 		/// <summary>
+		/// Shows the service's Error when it refused.
+		/// </summary>
+		private bool refused(XmlRpcStruct response, string caption)
+		{
+			if (Convert.ToInt32(response["Status"]) == 1)
+				return false;
+			MessageBox.Show(this, (string)response["Error"], caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			return true;
+		}
+
+		/// <summary>
 		/// Shows the service's answer, then fills the list again when it acted.
 		/// </summary>
 		private void showAnswer(XmlRpcStruct response, string success, string caption)
 		{
-			if (Convert.ToInt32(response["Status"]) == 1)
+			if (!refused(response, caption))
 			{
 				MessageBox.Show(this, success, caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
 				loadFaxes();
-			}
-			else
-			{
-				MessageBox.Show(this, (string)response["Error"], caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -273,12 +280,8 @@ namespace Welveno.Dialogs
 		{
 			UserPreferences prefs = UserPreferences.instance();
 			int jobId = selectedFax().JobId;
-			XmlRpcStruct allowed = EvbeBexClient.Instance.requeueFaxAllowed(jobId, prefs.Username, prefs.Password, senderEmail());
-			if (Convert.ToInt32(allowed["Status"]) != 1)
-			{
-				MessageBox.Show(this, (string)allowed["Error"], "Requeue Fax", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			if (refused(EvbeBexClient.Instance.requeueFaxAllowed(jobId, prefs.Username, prefs.Password, senderEmail()), "Requeue Fax"))
 				return;
-			}
 			string newNumber = newFaxNumberBox.Text.Trim();
 			XmlRpcStruct response = newNumber.Equals("")
 				? EvbeBexClient.Instance.requeueFax(jobId, prefs.Username, prefs.Password, senderEmail())
@@ -290,12 +293,8 @@ namespace Welveno.Dialogs
 		{
 			UserPreferences prefs = UserPreferences.instance();
 			int jobId = selectedFax().JobId;
-			XmlRpcStruct allowed = EvbeBexClient.Instance.refundFaxAllowed(jobId, prefs.Username, prefs.Password, senderEmail());
-			if (Convert.ToInt32(allowed["Status"]) != 1)
-			{
-				MessageBox.Show(this, (string)allowed["Error"], "Refund Fax", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			if (refused(EvbeBexClient.Instance.refundFaxAllowed(jobId, prefs.Username, prefs.Password, senderEmail()), "Refund Fax"))
 				return;
-			}
 			showAnswer(EvbeBexClient.Instance.refundFax(jobId, prefs.Username, prefs.Password, senderEmail()),
 				"Your fax has been refunded.", "Refund Fax");
 		}
