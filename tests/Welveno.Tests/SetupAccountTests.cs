@@ -4,6 +4,7 @@ using CookComputing.XmlRpc;
 using Welveno.Dialogs;
 using Welveno.Dialogs.AddFaxCredit;
 using Welveno.Dialogs.CreateNewAccount;
+using Welveno.Dialogs.SendFax;
 using Welveno.Preferences;
 using Welveno.XMLRPC;
 using Xunit;
@@ -42,6 +43,16 @@ namespace Welveno.Tests
             });
         }
 
+        /// <summary>
+        /// However Setup ended, the main window takes input again: a click on Send Fax opens the wizard.
+        /// </summary>
+        private void mainTakesInputAgain()
+        {
+            ProgramFixture.WaitFor(() => program.Main.Enabled, 10);
+            program.Click(ProgramFixture.Get<PictureBox>(program.Main, "sendFaxIcon"));
+            program.OnUi(ProgramFixture.WaitForVisible<SelectFilesToFaxPage>().Hide);
+        }
+
         [Fact]
         public void NewAccountIsRegisteredSavedAndLoggedIn()
         {
@@ -64,6 +75,7 @@ namespace Welveno.Tests
             Assert.Equal("secret", prefs.Password);
             ProgramFixture.WaitFor(() => program.Main.Text == "Welveno - Grace Newcomer");
             program.OnUi(credit.Hide);
+            mainTakesInputAgain();
         }
 
         [Fact]
@@ -83,7 +95,8 @@ namespace Welveno.Tests
             Assert.Equal(new[] {"Error Creating Account", "The username '" + current + "' is already taken"}, ProgramFixture.AnswerMessageBox());
 
             Assert.Equal(current, UserPreferences.instance().Username);
-            program.OnUi(setup.Hide);
+            program.OnUi(ProgramFixture.Get<Button>(setup, "cancelButton").PerformClick);
+            mainTakesInputAgain();
         }
     }
 }

@@ -703,9 +703,11 @@ namespace Welveno.Dialogs.CreateNewAccount {
 		}
 
         private void SetupNewAccountForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e) {
-            // The form is hidden instead of disposed so this instance can be shown again.
-            e.Cancel = true; // Prevent the user from Disposing the form
-			this.Hide();
+            // The form is only ever shown with ShowDialog, so closing hides it instead of disposing
+            // it and this instance can be shown again. Whichever way it was hidden, it ends with a
+            // DialogResult: Mono gives input back to the forms ShowDialog disabled (the main window
+            // among them) only when the close goes through with one.
+            if (this.DialogResult == DialogResult.None) this.DialogResult = DialogResult.Cancel;
 		}
 
         private void securePicture_Click_1(object sender, EventArgs e)
