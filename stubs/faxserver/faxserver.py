@@ -2,21 +2,22 @@
 """Stand-in for the fax service (AlneNix / EvbeBex XML-RPC), for Welveno's development and tests.
 
 This is NOT the real fax service. It answers every XML-RPC method Welveno's EvbeBexClient
-calls, with state kept in memory and computed from the calls (accounts, prepared files, fax
-jobs). It has no fax line (every dialled fax ends Failed) and takes no payments (credit
-purchases are always refused; balances stay at 0). Prepared files are served by HTTP GET at
-/prepared/<name>. Python 3 standard library only.
+calls, with state computed from the calls (accounts, prepared files, fax jobs) and kept in a
+state directory, so that a restart carries on where it stopped. It has no fax line (every
+dialled fax ends Failed) and takes no payments (credit purchases are always refused; balances
+stay at 0). Prepared files are served by HTTP GET at /prepared/<name>. Python 3 standard
+library only.
 
-Usage: python3 faxserver.py [--host 127.0.0.1] [--port 80] [--prepared-dir DIR]
+Usage: python3 faxserver.py [--host 127.0.0.1] [--port 80] [--state-dir DIR]
                             [--version 2.873] [--download URL] [--required]
 """
 
 import argparse
+import json
 import os
 import secrets
 import socketserver
 import sys
-import tempfile
 import threading
 import time
 from pathlib import Path
@@ -50,16 +51,16 @@ TERMS_AND_CONDITIONS = (
     "FaxIt Nice - Terms and Conditions (development stand-in)\n\n"
     "This text comes from a local stand-in for the fax service, used while developing and\n"
     "testing Welveno; it is not the real service's terms. No fax is really dialled, no payment\n"
-    "is taken, and accounts, files and jobs live in memory only.\n")
+    "is taken, and accounts, files and jobs are kept in a local state directory.\n")
 
-# --- State (in memory); every XML-RPC call runs under LOCK ---
+# --- State, saved to the state directory after every call; every XML-RPC call runs under LOCK ---
 
 LOCK = threading.Lock()
 USERS = {}      # username -> account
 PREPARED = {}   # prepared file name -> {"path": ..., "pages": int}
 JOBS = {}       # EvbeBexJobId -> job
 NEXT = {"job": 1, "prepared": 1}
-CONFIG = {}     # set in main(): base_url, prepared_dir, version, download, required
+CONFIG = {}     # set in main(): base_url, state_dir, prepared_dir, version, download, required
 METHODS = {}    # XML-RPC method name -> wrapped function
 
 BAD_LOGIN = "Invalid username or password"
@@ -98,10 +99,28 @@ def rpc(name, login=False, job=False, array=False):
                     if found is None or found["Owner"] != user["Username"]:
                         return fail("No such fax job: %s" % text(args, "EvbeBexJobId"))
                     extra.append(found)
-                return func(args, *extra)
+                result = func(args, *extra)
+                save_state()
+                return result
         METHODS[name] = call
         return func
     return deco
+
+def state_file():
+    return os.path.join(CONFIG["state_dir"], "state.json")
+
+def save_state():
+    with open(state_file() + ".new", "w") as f:
+        json.dump({"users": USERS, "prepared": PREPARED, "jobs": JOBS, "next": NEXT}, f)
+    os.replace(state_file() + ".new", state_file())
+
+def load_state():
+    if os.path.isfile(state_file()):
+        state = json.loads(Path(state_file()).read_text())
+        USERS.update(state["users"])
+        PREPARED.update(state["prepared"])
+        JOBS.update((int(job_id), job) for job_id, job in state["jobs"].items())
+        NEXT.update(state["next"])
 
 def valid_fax_number(number):
     digits = "".join(ch for ch in number if ch not in " ()-.+")
@@ -407,7 +426,10 @@ def main():
     parser = argparse.ArgumentParser(description=__doc__.splitlines()[0])
     parser.add_argument("--host", default="127.0.0.1")
     parser.add_argument("--port", type=int, default=80)
-    parser.add_argument("--prepared-dir", help="where prepared faxes go (default: new temp dir)")
+    parser.add_argument("--state-dir",
+                        default=os.path.join(os.path.dirname(os.path.abspath(__file__)), "state"),
+                        help="where accounts, fax jobs and prepared faxes are kept (default: state/ "
+                             "beside this file); delete it to start afresh")
     parser.add_argument("--version", default="2.873",
                         help="latest Welveno version reported by getVersionInfo")
     parser.add_argument("--download", help="HTTPDownload URL (default: /download/ here)")
@@ -417,16 +439,18 @@ def main():
 
     url_host = "localhost" if opts.host in ("127.0.0.1", "0.0.0.0", "") else opts.host
     base_url = "http://%s%s" % (url_host, "" if opts.port == 80 else ":%d" % opts.port)
-    prepared_dir = opts.prepared_dir or tempfile.mkdtemp(prefix="faxserver-prepared-")
+    prepared_dir = os.path.join(opts.state_dir, "prepared")
     os.makedirs(prepared_dir, exist_ok=True)
-    CONFIG.update(base_url=base_url, prepared_dir=prepared_dir, version=opts.version,
-                  download=opts.download or base_url + "/download/", required=opts.required)
+    CONFIG.update(base_url=base_url, state_dir=opts.state_dir, prepared_dir=prepared_dir,
+                  version=opts.version, download=opts.download or base_url + "/download/",
+                  required=opts.required)
+    load_state()
 
     server = Server((opts.host, opts.port), requestHandler=Handler, allow_none=False)
     for name, func in METHODS.items():
         server.register_function(func, name)
-    sys.stderr.write("faxserver: fax service stand-in on %s/ (prepared files in %s)\n"
-                     % (base_url, prepared_dir))
+    sys.stderr.write("faxserver: fax service stand-in on %s/ (state in %s)\n"
+                     % (base_url, opts.state_dir))
     try:
         server.serve_forever()
     except KeyboardInterrupt:
