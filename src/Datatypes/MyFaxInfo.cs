@@ -144,7 +144,7 @@ namespace Welveno.Datatypes
 		/// </summary>
 		public bool IsInProgress() 
 		{
-			return !NotInProgressStatusIds.ContainsKey(faxStatusId);
+			return faxStatusId == null || !NotInProgressStatusIds.ContainsKey(faxStatusId);
 		}
 
 		#region format for the listview

@@ -880,9 +880,9 @@ namespace Welveno.Dialogs
                 mystr = (Win32.COPYDATASTRUCT)Marshal.PtrToStructure(m.LParam, typeof(Win32.COPYDATASTRUCT));
                 if (mystr.cbData > 0)
                 {
-                    // PtrToStringAnsi reads up to the terminating null, and Substring keeps the
-                    // first cbData characters. A message with cbData 0 is not parsed.
-                    strData = Marshal.PtrToStringAnsi(mystr.lpData).Substring(0, mystr.cbData);
+                    // cbData counts the bytes of the ANSI text and its terminating null, and only
+                    // those are read. A message with cbData 0 is not parsed.
+                    strData = Marshal.PtrToStringAnsi(mystr.lpData, mystr.cbData - 1);
                     Logger.log(LogType.INFO, "Received commands: " + strData);
                     ParseCommands(strData);
                 }
@@ -1097,12 +1097,16 @@ namespace Welveno.Dialogs
             st.Start();
 
             // All tasks stay disabled until the login succeeds. The Receive and Exit icons share
-            // one position, so exactly one of them is made visible.
-            DisableControls();
-            icoRxFaxes.Visible = true;
-            lblRxFaxes.Visible = true;
-            icoExit.Visible = false;
-            lblExit.Visible = false;
+            // one position, so exactly one of them is made visible. The controls are changed on
+            // the window's own thread, here and below.
+            this.Invoke((MethodInvoker) delegate
+            {
+                DisableControls();
+                icoRxFaxes.Visible = true;
+                lblRxFaxes.Visible = true;
+                icoExit.Visible = false;
+                lblExit.Visible = false;
+            });
 
             UserPreferences pref = UserPreferences.instance();
             if (!pref.Username.Equals(""))
@@ -1121,17 +1125,25 @@ namespace Welveno.Dialogs
                         if (waitTime > 0) {
                             Thread.Sleep(waitTime);
                         }
-                        hintLabel.Text = "Logged in successfully";
-                        this.Text = "Welveno - " + accountInfo.Name;
-                        // Receiving users already have a number, so the Exit icon takes the place
-                        // of Receive Faxes.
-                        if (accountInfo.ReceivingUser) {
-                            icoRxFaxes.Visible = false;
-                            lblRxFaxes.Visible = false;
-                            icoExit.Visible = true;
-                            lblExit.Visible = true;
-                        }
-                        EnableControls();
+                        this.Invoke((MethodInvoker) delegate
+                        {
+                            hintLabel.Text = "Logged in successfully";
+                            this.Text = "Welveno - " + accountInfo.Name;
+                            // Receiving users already have a number, so the Exit icon takes the place
+                            // of Receive Faxes.
+                            if (accountInfo.ReceivingUser) {
+                                icoRxFaxes.Visible = false;
+                                lblRxFaxes.Visible = false;
+                                icoExit.Visible = true;
+                                lblExit.Visible = true;
+                            }
+                            EnableControls();
+                        });
+                    }
+                    else
+                    {
+                        // The service refused the saved account: its reason replaces "Logging in...".
+                        this.Invoke((MethodInvoker) delegate { hintLabel.Text = (string) response["Error"]; });
                     }
                 }
                 catch (Exception ex)
@@ -1149,13 +1161,16 @@ namespace Welveno.Dialogs
             }
             else
             {
-                hintLabel.Text = "Please setup an account"; 
+                this.Invoke((MethodInvoker) delegate { hintLabel.Text = "Please setup an account"; });
             }
 
             // Setup Account is enabled whatever the outcome: no account, a failed status, or a
             // successful login. This way the user can always register.
-            setupAccountIcon.Enabled = true;
-            setupAccountLabel.ForeColor = SystemColors.ControlText;
+            this.Invoke((MethodInvoker) delegate
+            {
+                setupAccountIcon.Enabled = true;
+                setupAccountLabel.ForeColor = SystemColors.ControlText;
+            });
         }
 
         public Thread StartSetupCurrentUserInfoThread()
@@ -1202,7 +1217,8 @@ namespace Welveno.Dialogs
 			Win32.COPYDATASTRUCT copyData;
             copyData = new Win32.COPYDATASTRUCT();
 			copyData.dwData = IntPtr.Zero;
-			copyData.cbData = strData.Length;
+			// The size in bytes of the ANSI text and its terminating null, all of which is copied.
+			copyData.cbData = Encoding.Default.GetByteCount(strData) + 1;
 			copyData.lpData = stringBuffer;
 			Logger.log(LogType.INFO, "Sending commands: " + strData);
             // SendMessage is synchronous and returns only after the running copy's WndProc has

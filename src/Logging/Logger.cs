@@ -67,8 +67,11 @@ namespace Welveno.Logging
 			{
 				System.Console.Out.WriteLine(ex.ToString());				
 				// Resetting to null after a failure makes the next call try to open the file
-				// again.
+				// again. The failed stream is closed too, so no handle stays on the file.
+				StreamWriter failed = errStream;
 				errStream = null;
+				if(failed != null)
+					failed.Close();
 			}
 		}
 		
@@ -91,7 +94,10 @@ namespace Welveno.Logging
 			catch(Exception ex)
 			{
 				System.Console.Out.WriteLine(ex.ToString());
+				StreamWriter failed = infStream;
 				infStream = null;
+				if(failed != null)
+					failed.Close();
 			}
 		}
 		

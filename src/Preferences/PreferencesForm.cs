@@ -176,9 +176,9 @@ namespace Welveno.Preferences {
 			countryCodeDownloadThread.Join();
 			defaultCountryCheckbox.Checked = preferenceData.UseDefaultCountry;
 
-			// An empty list means the download failed or returned no active rows. In that case the
-			// stored index is not applied.
-			if (countryCodeCombo.Items.Count > 0)
+			// A list shorter than the stored index (empty when the download failed or returned no
+			// active rows) leaves it unapplied.
+			if (countryCodeCombo.Items.Count > preferenceData.DefaultCountryIndex)
 				countryCodeCombo.SelectedIndex = preferenceData.DefaultCountryIndex;
 
 			disableCoverLetterCheckbox.Checked = preferenceData.DisableAutoCoverPage;
@@ -189,7 +189,7 @@ namespace Welveno.Preferences {
 			creditAmountsDownloadThread.Join();
 			// The stored index counts active packages only, because those are the only rows the
 			// combo holds.
-			if (creditAmountCombo.Items.Count > 0)
+			if (creditAmountCombo.Items.Count > preferenceData.TopUpAmountIndex)
 				creditAmountCombo.SelectedIndex = preferenceData.TopUpAmountIndex;
 
 			ccAddressBox.Text = preferenceData.BillingAddress.Equals("") ? "" : preferenceData.BillingAddress;
@@ -761,6 +761,7 @@ namespace Welveno.Preferences {
 			this.ccStateDropDown.Name = "ccStateDropDown";
 			this.ccStateDropDown.Size = new System.Drawing.Size(46, 21);
 			this.ccStateDropDown.TabIndex = 9;
+			this.ccStateDropDown.SelectedIndexChanged += new System.EventHandler(this.ccStateDropDown_SelectedIndexChanged);
 			// 
 			// ccCityBox
 			// 
@@ -768,6 +769,7 @@ namespace Welveno.Preferences {
 			this.ccCityBox.Name = "ccCityBox";
 			this.ccCityBox.Size = new System.Drawing.Size(164, 20);
 			this.ccCityBox.TabIndex = 7;
+			this.ccCityBox.TextChanged += new System.EventHandler(this.ccCityBox_TextChanged);
 			// 
 			// PreferencesForm
 			// 
@@ -822,15 +824,20 @@ namespace Welveno.Preferences {
 			string email = emailBox.Text.Trim();
 			bool disableCoverPage = disableCoverLetterCheckbox.Checked;
 
-			XmlRpcStruct response = EvbeBexClient.Instance.updateUserInfo(username, password, name,
-				businessName, email, primaryPhone, primaryFax, disableCoverPage);
+			try {
+				XmlRpcStruct response = EvbeBexClient.Instance.updateUserInfo(username, password, name,
+					businessName, email, primaryPhone, primaryFax, disableCoverPage);
 
-			// Status 0 means the server rejected the update and sent a message in "Error". Apply
-			// stays enabled in that case.
-			if (Convert.ToInt32(response["Status"]) == 0)
-				MessageBox.Show(this,(string)response["Error"], "Error Saving Preferences", MessageBoxButtons.OK, MessageBoxIcon.Error);
-			else
-				this.ApplyButton.Enabled = false;
+				// Status 0 means the server rejected the update and sent a message in "Error". Apply
+				// stays enabled in that case, and when the call failed.
+				if (Convert.ToInt32(response["Status"]) == 0)
+					MessageBox.Show(this,(string)response["Error"], "Error Saving Preferences", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				else
+					this.ApplyButton.Enabled = false;
+			} catch(Exception e) {
+				SubmitError.LogError(e);
+				MessageBox.Show(this, e.Message, "Error Saving Preferences", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
 			
 			// Local settings are saved whether or not the server call succeeded.
 			saveAllPreferences();
@@ -894,6 +901,11 @@ namespace Welveno.Preferences {
 		}
 
 		private void CancelPreferencesButton_Click(object sender, System.EventArgs e) {
+			// Edits not applied are dropped: the stored values come back next time it is shown.
+			initializing = true;
+			updateDialog();
+			initializing = false;
+			ApplyButton.Enabled = false;
 			this.Hide();
 		}
 
@@ -958,6 +970,14 @@ namespace Welveno.Preferences {
 			this.updateApplyButton();
 		}
 
+		private void ccCityBox_TextChanged(object sender, System.EventArgs e) {
+			this.updateApplyButton();
+		}
+
+		private void ccStateDropDown_SelectedIndexChanged(object sender, System.EventArgs e) {
+			this.updateApplyButton();
+		}
+
 		private void ccZipBox_TextChanged(object sender, System.EventArgs e) {
 			this.updateApplyButton();
 		}
@@ -975,7 +995,10 @@ namespace Welveno.Preferences {
 
 		private void PreferencesForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e) {
 			// Closing from the title bar is turned into a hide, so this instance stays alive for
-			// reuse and is not disposed by closing.
+			// reuse and is not disposed by closing. Any other close (the application exiting, a
+			// shutdown) goes through.
+			if (e.CloseReason != CloseReason.UserClosing)
+				return;
 			e.Cancel = true;
 			this.Hide();
 		}

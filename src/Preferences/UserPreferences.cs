@@ -213,6 +213,8 @@ namespace Welveno.Preferences
             {
                 Logger.log(LogType.ERROR, e.ToString());
                 Console.Out.Write(e);
+                // Nothing read before the failure is kept: the defaults the message names are used.
+                initializeDefaultSettings();
                 String message = "Welveno was unable to load your settings. Please make sure\r\n" +
                     "that you have sufficient privileges to create files. Default settings\r\n" +
                     "will be used.";
@@ -234,7 +236,7 @@ namespace Welveno.Preferences
             string usernameValue = settingsFile.readValue(ACCOUNT_SETTINGS_SECTION_TITLE, USERNAME_KEY).Trim();
             string passwordValue = settingsFile.readValue(ACCOUNT_SETTINGS_SECTION_TITLE, PASSWORD_KEY).Trim();
             byte[] encryptedUsername = usernameValue == "" ? new byte[0] : delimitedStringToByteArray(usernameValue);
-            byte[] encryptedPassword = usernameValue == "" ? new byte[0] : delimitedStringToByteArray(passwordValue);
+            byte[] encryptedPassword = passwordValue == "" ? new byte[0] : delimitedStringToByteArray(passwordValue);
             string username = encryptedUsername.Length == 0 ? "" : new String(convertBytesToChars(decrypt(encryptedUsername)));
             string password = encryptedPassword.Length == 0 ? "" : new String(convertBytesToChars(decrypt(encryptedPassword)));
 			accountSettingsTable[USERNAME_KEY] = username;
@@ -286,7 +288,7 @@ namespace Welveno.Preferences
                 settingsFile.writeValue(ACCOUNT_SETTINGS_SECTION_TITLE, BUSINESS_NAME_KEY, (string)accountSettingsTable[BUSINESS_NAME_KEY]);
                 settingsFile.writeValue(ACCOUNT_SETTINGS_SECTION_TITLE, EMAIL_ADDRESS_KEY, (string)accountSettingsTable[EMAIL_ADDRESS_KEY]);
                 settingsFile.writeValue(ACCOUNT_SETTINGS_SECTION_TITLE, USERNAME_KEY, encryptedUsername.Length == 0 ? "" : byteArrayToDelimitedString(encryptedUsername));
-                settingsFile.writeValue(ACCOUNT_SETTINGS_SECTION_TITLE, PASSWORD_KEY, encryptedUsername.Length == 0 ? "" : byteArrayToDelimitedString(encryptedPassword));
+                settingsFile.writeValue(ACCOUNT_SETTINGS_SECTION_TITLE, PASSWORD_KEY, encryptedPassword.Length == 0 ? "" : byteArrayToDelimitedString(encryptedPassword));
                 settingsFile.writeValue(ACCOUNT_SETTINGS_SECTION_TITLE, PRIMARY_PHONE_KEY, (string)accountSettingsTable[PRIMARY_PHONE_KEY]);
                 settingsFile.writeValue(ACCOUNT_SETTINGS_SECTION_TITLE, PRIMARY_FAX_KEY, (string)accountSettingsTable[PRIMARY_FAX_KEY]);
 

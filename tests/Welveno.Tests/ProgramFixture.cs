@@ -69,6 +69,24 @@ namespace Welveno.Tests
             return username;
         }
 
+        /// <summary>
+        /// Runs the action with the service out of reach: the client's proxy points at a closed port.
+        /// </summary>
+        public static void WithServiceUnreachable(Action action)
+        {
+            XmlRpcClientProtocol proxy = Get<XmlRpcClientProtocol>(EvbeBexClient.Instance, "rpcClient");
+            string url = proxy.Url;
+            proxy.Url = "http://localhost:9/";
+            try
+            {
+                action();
+            }
+            finally
+            {
+                proxy.Url = url;
+            }
+        }
+
         public void OnUi(Action action)
         {
             Main.Invoke(action);

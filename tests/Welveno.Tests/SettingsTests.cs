@@ -51,6 +51,44 @@ namespace Welveno.Tests
             Assert.Contains("Billing Name=Ada Billing", settingsFile());
         }
 
+        [Fact]
+        public void UnreachableServiceIsShownAndTheDefaultsAreStillSaved()
+        {
+            PreferencesForm settings = openSettings();
+            program.OnUi(() => ProgramFixture.Get<TextBox>(settings, "ccNameBox").Text = "Ada Offline");
+
+            ProgramFixture.WithServiceUnreachable(() =>
+            {
+                program.Post(ProgramFixture.Get<Button>(settings, "OKButton").PerformClick);
+                Assert.Equal("Error Saving Preferences", ProgramFixture.AnswerMessageBox()[0]);
+            });
+            ProgramFixture.WaitFor(() => !settings.Visible);
+            Assert.Contains("Billing Name=Ada Offline", settingsFile());
+        }
+
+        [Fact]
+        public void StoredChoicesPastTheServicesListsStillOpenTheSettings()
+        {
+            UserPreferences prefs = UserPreferences.instance();
+            int country = prefs.DefaultCountryIndex;
+            int amount = prefs.TopUpAmountIndex;
+            prefs.DefaultCountryIndex = 100000;
+            prefs.TopUpAmountIndex = 100000;
+            prefs.saveSettings();
+            try
+            {
+                PreferencesForm settings = program.OnUi(() => new PreferencesForm());
+                Assert.Equal(-1, ProgramFixture.Get<ComboBox>(settings, "countryCodeCombo").SelectedIndex);
+                program.OnUi(settings.Dispose);
+            }
+            finally
+            {
+                prefs.DefaultCountryIndex = country;
+                prefs.TopUpAmountIndex = amount;
+                prefs.saveSettings();
+            }
+        }
+
         private ChangePasswordForm openChangePassword()
         {
             PreferencesForm settings = openSettings();
@@ -117,6 +155,21 @@ namespace Welveno.Tests
             Assert.Equal(password, prefs.Password);
             Assert.Equal("YOUR_CLIENT_NAME", prefs.ClientName);
             Assert.Equal("YOUR_CLIENT_PASSWORD", prefs.ClientPassword);
+
+            // An account saved without a password loads again, the username with it.
+            prefs.Password = "";
+            prefs.saveSettings();
+            try
+            {
+                Assert.True(System.Threading.Tasks.Task.Run(() => prefs.reloadSettings()).Wait(10000));
+                Assert.Equal(username, prefs.Username);
+                Assert.Equal("", prefs.Password);
+            }
+            finally
+            {
+                prefs.Password = password;
+                prefs.saveSettings();
+            }
         }
     }
 }

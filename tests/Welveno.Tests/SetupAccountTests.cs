@@ -79,12 +79,17 @@ namespace Welveno.Tests
         }
 
         [Fact]
-        public void SetupRefusesMismatchedPasswordsAndATakenUsername()
+        public void SetupRefusesABlankNameMismatchedPasswordsATakenUsernameAndAnUnreachableService()
         {
             string current = UserPreferences.instance().Username;
             SetupNewAccountForm setup = openSetup();
+            Button create = ProgramFixture.Get<Button>(setup, "createAccountButton");
 
             fill(setup, "grace" + Guid.NewGuid().ToString("N").Substring(0, 8), "secret", "secret2");
+            program.OnUi(() => ProgramFixture.Get<TextBox>(setup, "nameTextbox").Text = " ");
+            Assert.False(create.Enabled);
+            program.OnUi(() => ProgramFixture.Get<TextBox>(setup, "nameTextbox").Text = "Grace Newcomer");
+            Assert.True(create.Enabled);
             program.Post(ProgramFixture.Get<Button>(setup, "createAccountButton").PerformClick);
             string[] shown = ProgramFixture.AnswerMessageBox();
             Assert.Equal("Account Creation Failed", shown[0]);
@@ -93,6 +98,15 @@ namespace Welveno.Tests
             fill(setup, current, "secret", "secret");
             program.Post(ProgramFixture.Get<Button>(setup, "createAccountButton").PerformClick);
             Assert.Equal(new[] {"Error Creating Account", "The username '" + current + "' is already taken"}, ProgramFixture.AnswerMessageBox());
+
+            fill(setup, "grace" + Guid.NewGuid().ToString("N").Substring(0, 8), "secret", "secret");
+            ProgramFixture.WithServiceUnreachable(() =>
+            {
+                program.Post(create.PerformClick);
+                Assert.Equal("Error Creating Account", ProgramFixture.AnswerMessageBox()[0]);
+            });
+            Assert.True(setup.Visible);
+            Assert.Equal(Cursors.Default, setup.Cursor);
 
             Assert.Equal(current, UserPreferences.instance().Username);
             program.OnUi(ProgramFixture.Get<Button>(setup, "cancelButton").PerformClick);

@@ -23,7 +23,14 @@ namespace Welveno.Tests
         [Fact]
         public void SavedAccountLogsInWithTheHoldersNameInTheTitle()
         {
+            // The login thread changes the window's controls on the window's own thread.
+            PictureBox sendFax = ProgramFixture.Get<PictureBox>(program.Main, "sendFaxIcon");
+            bool offThread = false;
+            EventHandler check = (sender, e) => offThread |= sendFax.InvokeRequired;
+            sendFax.EnabledChanged += check;
             program.Main.StartSetupCurrentUserInfoThread().Join();
+            sendFax.EnabledChanged -= check;
+            Assert.False(offThread);
 
             UserPreferences prefs = UserPreferences.instance();
             XmlRpcStruct account = EvbeBexClient.Instance.validateUser(prefs.Username, prefs.Password);
@@ -65,7 +72,7 @@ namespace Welveno.Tests
         private void forward(string commandLine)
         {
             CopyData data = new CopyData();
-            data.cbData = commandLine.Length;
+            data.cbData = System.Text.Encoding.Default.GetByteCount(commandLine) + 1;
             data.lpData = Marshal.StringToHGlobalAnsi(commandLine);
             IntPtr lParam = Marshal.AllocHGlobal(Marshal.SizeOf(data));
             Marshal.StructureToPtr(data, lParam, false);

@@ -66,8 +66,8 @@ namespace Welveno.Dialogs.CreateNewAccount {
 		}
 
 		/// <summary>
-		/// The fallback URL is set only if creating or starting the thread throws. If the thread
-		/// runs but the server call fails, termsAndConditionsURL stays null.
+		/// The fallback URL is set if creating or starting the thread throws, or if the thread
+		/// runs but the server call fails.
 		/// </summary>
 		private void loadData() {
 			try {
@@ -95,6 +95,7 @@ namespace Welveno.Dialogs.CreateNewAccount {
                 }
 			} catch(Exception e) {
                 SubmitError.LogError(e);
+				this.termsAndConditionsURL = "https://www.fax-service.example/app/template/TermsAndConditions.vm";
             }
 		}
 
@@ -330,6 +331,7 @@ namespace Welveno.Dialogs.CreateNewAccount {
             this.nameTextbox.Name = "nameTextbox";
             this.nameTextbox.Size = new System.Drawing.Size(208, 20);
             this.nameTextbox.TabIndex = 1;
+            this.nameTextbox.TextChanged += new System.EventHandler(this.nameTextbox_TextChanged);
             // 
             // nameLabel
             // 
@@ -520,8 +522,7 @@ namespace Welveno.Dialogs.CreateNewAccount {
             termsAndConditionsThread.Join();
             Uri termsUri;
             // Only an absolute http or https URL is opened in the browser. Otherwise the text
-            // fetched in getTermsAndConditions is shown in-app, and that text stays null if the
-            // fetch failed.
+            // fetched in getTermsAndConditions is shown in-app; a failed fetch set the fallback URL.
             if(termsAndConditionsURL != null
                 && Uri.TryCreate(termsAndConditionsURL, UriKind.Absolute, out termsUri)
                 && (termsUri.Scheme == Uri.UriSchemeHttp || termsUri.Scheme == Uri.UriSchemeHttps)) {
@@ -568,7 +569,16 @@ namespace Welveno.Dialogs.CreateNewAccount {
                 string businessName = businessTextbox.Text.Trim();
                 // The empty string fills the fax number slot, and userPrefs.PrimaryFax is reset to
                 // "" to match.
-                XmlRpcStruct registerUserResultStruct = EvbeBexClient.Instance.registerUser(name, username, password, email, businessName, phone, "", howDidYouHear);
+                XmlRpcStruct registerUserResultStruct;
+                try {
+                    registerUserResultStruct = EvbeBexClient.Instance.registerUser(name, username, password, email, businessName, phone, "", howDidYouHear);
+                } catch(Exception err) {
+                    // A failed call (the server unreachable, say) is shown, and the dialog stays open.
+                    SubmitError.LogError(err);
+                    this.Cursor = System.Windows.Forms.Cursors.Default;
+                    System.Windows.Forms.MessageBox.Show(this, err.Message, "Error Creating Account", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                    return;
+                }
                 int status = Convert.ToInt32(registerUserResultStruct["Status"]);
                 // A Status of 1 means the account was created. Any other value shows the server's
                 // "Error" text and leaves the dialog open for correction.
@@ -675,6 +685,10 @@ namespace Welveno.Dialogs.CreateNewAccount {
 		}
 
 		private void userTextbox_TextChanged(object sender, System.EventArgs e) {
+			updateCreateButtonState();
+		}
+
+		private void nameTextbox_TextChanged(object sender, System.EventArgs e) {
 			updateCreateButtonState();
 		}
 
