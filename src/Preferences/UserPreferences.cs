@@ -255,7 +255,7 @@ namespace Welveno.Preferences
             xmlrpcSettingsTable[CLIENT_PASSWORD_KEY] = clientPassword;
             xmlrpcSettingsTable[REFERRAL_MEDIUM_KEY] = settingsFile.readValue( XMLRPC_SETTINGS_SECTION_TITLE, REFERRAL_MEDIUM_KEY );
 
-            applicationSettingsTable[TOP_UP_AMOUNT_INDEX_KEY] = Convert.ToUInt32( settingsFile.readValue( APP_SETTINGS_SECTION_TITLE, TOP_UP_AMOUNT_INDEX_KEY ) );
+            applicationSettingsTable[TOP_UP_AMOUNT_INDEX_KEY] = Convert.ToInt32( settingsFile.readValue( APP_SETTINGS_SECTION_TITLE, TOP_UP_AMOUNT_INDEX_KEY ) );
 			applicationSettingsTable[BILLING_NAME_KEY] = settingsFile.readValue( APP_SETTINGS_SECTION_TITLE, BILLING_NAME_KEY );
 			applicationSettingsTable[BILLING_ADDRESS_KEY] = settingsFile.readValue( APP_SETTINGS_SECTION_TITLE, BILLING_ADDRESS_KEY );
 			applicationSettingsTable[BILLING_CITY_KEY] = settingsFile.readValue( APP_SETTINGS_SECTION_TITLE, BILLING_CITY_KEY );

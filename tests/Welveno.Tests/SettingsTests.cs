@@ -156,18 +156,22 @@ namespace Welveno.Tests
             Assert.Equal("YOUR_CLIENT_NAME", prefs.ClientName);
             Assert.Equal("YOUR_CLIENT_PASSWORD", prefs.ClientPassword);
 
-            // An account saved without a password loads again, the username with it.
+            // An account saved without a password, and no top-up amount chosen, load again.
+            int amount = prefs.TopUpAmountIndex;
             prefs.Password = "";
+            prefs.TopUpAmountIndex = -1;
             prefs.saveSettings();
             try
             {
                 Assert.True(System.Threading.Tasks.Task.Run(() => prefs.reloadSettings()).Wait(10000));
                 Assert.Equal(username, prefs.Username);
                 Assert.Equal("", prefs.Password);
+                Assert.Equal(-1, prefs.TopUpAmountIndex);
             }
             finally
             {
                 prefs.Password = password;
+                prefs.TopUpAmountIndex = amount;
                 prefs.saveSettings();
             }
         }
