@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using Welveno.Dialogs;
+using Welveno.Dialogs.AddFaxCredit;
 using Welveno.Preferences;
 using Welveno.XMLRPC;
 using Xunit;
@@ -80,6 +81,7 @@ namespace Welveno.Tests
                 PreferencesForm settings = program.OnUi(() => new PreferencesForm());
                 Assert.Equal(-1, ProgramFixture.Get<ComboBox>(settings, "countryCodeCombo").SelectedIndex);
                 program.OnUi(settings.Dispose);
+                program.OnUi(() => new AddFaxItCreditForm()).Dispose();
             }
             finally
             {

@@ -550,7 +550,7 @@ namespace Welveno.Dialogs.AddFaxCredit
 
 		private void loadSettings() {
 			// Amounts must load before saved preferences, because loadSavedUserPreferences
-			// restores the remembered amount only when the combo already has items.
+			// restores the remembered amount only when the combo already has that many items.
 			loadFaxItCreditAmounts();
 			loadSavedUserPreferences();
 			loadExpDateComboboxes();
@@ -587,7 +587,7 @@ namespace Welveno.Dialogs.AddFaxCredit
 		private void loadSavedUserPreferences() {
 			UserPreferences userPref = UserPreferences.instance();
 			userPref.reloadSettings();
-			if (amountsComboBox.Items.Count > 0) {
+			if (amountsComboBox.Items.Count > userPref.TopUpAmountIndex) {
 				amountsComboBox.SelectedIndex = userPref.TopUpAmountIndex;
 			}
 			nameTextbox.Text = userPref.BillingName.Equals("") ? "" : userPref.BillingName;
