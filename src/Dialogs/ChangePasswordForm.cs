@@ -177,6 +177,8 @@ namespace Welveno.Dialogs
 
 		private void ChangePasswordForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
+			// Application exit and shutdown close it.
+			if (e.CloseReason != CloseReason.UserClosing) return;
 			e.Cancel = true;
 			this.Hide();
 		}

@@ -995,10 +995,8 @@ namespace Welveno.Preferences {
 
 		private void PreferencesForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e) {
 			// Closing from the title bar is turned into a hide, so this instance stays alive for
-			// reuse and is not disposed by closing. Any other close (the application exiting, a
-			// shutdown) goes through.
-			if (e.CloseReason != CloseReason.UserClosing)
-				return;
+			// reuse and is not disposed by closing. Application exit and shutdown close it.
+			if (e.CloseReason != CloseReason.UserClosing) return;
 			e.Cancel = true;
 			this.Hide();
 		}

@@ -797,11 +797,13 @@ namespace Welveno.Dialogs.AddFaxCredit
 		}
 
 		/// <summary>
-		/// Closing only hides the form, so the same instance with its entered values can be shown
-		/// again. Close() from the Cancel button also ends up here.
+		/// Closing by the user only hides the form, so the same instance with its entered values
+		/// can be shown again. Close() from the Cancel button also ends up here. Application exit
+		/// and shutdown close it.
 		/// </summary>
 		private void AddFaxItCreditForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
+			if (e.CloseReason != CloseReason.UserClosing) return;
 			e.Cancel = true;
 			this.Hide();
 		}
