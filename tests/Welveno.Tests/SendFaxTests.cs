@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
+using CookComputing.XmlRpc;
 using Welveno.Dialogs;
 using Welveno.Dialogs.SendFax;
+using Welveno.XMLRPC;
 using Xunit;
 
 namespace Welveno.Tests
@@ -101,6 +104,31 @@ namespace Welveno.Tests
 
             Assert.Equal("Files with extension .xyz are not supported", ProgramFixture.AnswerMessageBox()[1]);
             Assert.Empty(ProgramFixture.Get<ListView>(select, "fileList").Items);
+        }
+
+        [Fact]
+        public void CountriesAndFileTypesThatFailedToDownloadMatchNothing()
+        {
+            XmlRpcClientProtocol proxy = ProgramFixture.Get<XmlRpcClientProtocol>(EvbeBexClient.Instance, "rpcClient");
+            FieldInfo shared = typeof(FaxData).GetField("theInstance", BindingFlags.NonPublic | BindingFlags.Static);
+            object saved = shared.GetValue(null);
+            string url = proxy.Url;
+            try
+            {
+                proxy.Url = "http://localhost:9/";
+                shared.SetValue(null, null);
+                FaxData.instance().waitForEverythingToDownload();
+
+                Assert.Null(FaxData.instance().SelectSupportedCountryFromFaxNumber("+447654321"));
+                Assert.Null(FaxData.instance().SelectSupportedCountryFromISOCode("GB"));
+                Assert.Null(FaxData.instance().getCountryFromId(3));
+                Assert.False(FaxData.instance().isExtensionSupported("pdf"));
+            }
+            finally
+            {
+                proxy.Url = url;
+                shared.SetValue(null, saved);
+            }
         }
 
         [Fact]

@@ -49,7 +49,7 @@ namespace Welveno.Dialogs.SendFax
 
         private Thread supportedExtensionsDownloadThread;
 
-        private StringCollection supportedExtensions;
+        private StringCollection supportedExtensions = new StringCollection();
 
         private PreparedFaxInfo preparedFaxInfo;
 
@@ -281,12 +281,12 @@ namespace Welveno.Dialogs.SendFax
         /// <summary>
         /// Picks the country whose code prefixes the number, e.g. "+44..." matches code 44, and
         /// sets countryIndex to it. Code 1 is shared by several countries, so among them the one
-        /// whose name contains "states" wins. Reads supportedCountries without joining the download
-        /// thread.
+        /// whose name contains "states" wins. Waits for the country download; returns null when
+        /// it failed.
         /// </summary>
         public SupportedCountry SelectSupportedCountryFromFaxNumber(string faxNumber)
         {
-            if ((faxNumber == null) || (faxNumber.Equals(String.Empty)))
+            if ((faxNumber == null) || (faxNumber.Equals(String.Empty)) || (this.SupportedCountries == null))
             {
                 return null;
             }
@@ -328,12 +328,12 @@ namespace Welveno.Dialogs.SendFax
         }
 
         /// <summary>
-        /// Matches case-insensitively and sets countryIndex on a hit; returns null for empty input
-        /// or no match. Does not wait for the download.
+        /// Matches case-insensitively and sets countryIndex on a hit; returns null for empty input,
+        /// no match or a failed download. Waits for the country download.
         /// </summary>
         public SupportedCountry SelectSupportedCountryFromISOCode(string isoCode)
         {
-            if ((isoCode == null) || (isoCode.Equals(String.Empty)))
+            if ((isoCode == null) || (isoCode.Equals(String.Empty)) || (this.SupportedCountries == null))
             {
                 return null;
             }
@@ -357,12 +357,17 @@ namespace Welveno.Dialogs.SendFax
         }
 
         /// <summary>
-        /// Goes through SupportedCountries, so this call waits for the country download.
+        /// Goes through SupportedCountries, so this call waits for the country download; returns
+        /// null when it failed.
         /// </summary>
         public SupportedCountry getCountryFromId(Int32 id) 
         {
             FaxData faxData = FaxData.instance();
             SupportedCountry[] countries = faxData.SupportedCountries;
+            if (countries == null)
+            {
+                return null;
+            }
 
             foreach(SupportedCountry country in countries) 
             {
