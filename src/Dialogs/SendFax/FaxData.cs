@@ -281,8 +281,8 @@ namespace Welveno.Dialogs.SendFax
         /// <summary>
         /// Picks the country whose code prefixes the number, e.g. "+44..." matches code 44, and
         /// sets countryIndex to it. Code 1 is shared by several countries, so among them the one
-        /// whose name contains "states" wins. Waits for the country download; returns null when
-        /// it failed.
+        /// whose name contains "states" wins, else the first of them. Waits for the country
+        /// download; returns null when it failed.
         /// </summary>
         public SupportedCountry SelectSupportedCountryFromFaxNumber(string faxNumber)
         {
@@ -301,14 +301,14 @@ namespace Welveno.Dialogs.SendFax
                 supportedCountryToTest = this.supportedCountries[i];
                 if (faxNumber.StartsWith("+" + supportedCountryToTest.CountryCode))
                 {
-                    // Set before the code-1 check, so with several code-1 hits and no "states"
-                    // among them countryIndex ends on the last hit.
+                    // Set before the code-1 check; for code 1 it is set again below to the hit
+                    // that is returned.
                     this.countryIndex = i;
                     if (supportedCountryToTest.CountryCode != 1)
                     {
                         return supportedCountryToTest;
                     }
-                    else if (supportedCountryToTest.Country.ToLower().IndexOf("states") >= 0)
+                    else if ((match == null) || (supportedCountryToTest.Country.ToLower().IndexOf("states") >= 0))
                     {
                         matchIndex = i;
                         match = supportedCountryToTest;
