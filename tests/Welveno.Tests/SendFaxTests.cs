@@ -132,6 +132,20 @@ namespace Welveno.Tests
         }
 
         [Fact]
+        public void WizardStepsHideWhenTheUserClosesThemAndCloseOnExitOrShutdown()
+        {
+            foreach (Form form in new Form[] {GlobalForms.SelectFilesToFaxFrm, GlobalForms.FaxInfoFrm})
+            {
+                FormClosingEventArgs user = new FormClosingEventArgs(CloseReason.UserClosing, false);
+                FormClosingEventArgs exit = new FormClosingEventArgs(CloseReason.ApplicationExitCall, false);
+                FormClosingEventArgs shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+                program.OnUi(() => Array.ForEach(new[] {user, exit, shutdown}, e => ProgramFixture.Call(form, "OnFormClosing", e)));
+                Assert.True(user.Cancel);
+                Assert.False(exit.Cancel || shutdown.Cancel);
+            }
+        }
+
+        [Fact]
         public void NextNeedsRecipientValidEmailNumberAndSubject()
         {
             // The form checks its inputs while it is shown.

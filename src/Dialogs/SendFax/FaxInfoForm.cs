@@ -562,8 +562,10 @@ namespace Welveno.Dialogs.SendFax
 
 		private void FaxInfoForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
 		{
-			// Closing is always turned into a hide, so the single instance stays alive for the
+			// A close by the user is turned into a hide, so the single instance stays alive for the
 			// wizard to show again; disposing it would break later Show calls on the shared form.
+			// Application exit and shutdown close it.
+			if (e.CloseReason != CloseReason.UserClosing) return;
 			e.Cancel = true;
 			Hide();
 		}

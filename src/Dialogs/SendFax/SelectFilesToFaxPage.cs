@@ -455,6 +455,8 @@ namespace Welveno.Dialogs.SendFax
 		{
 			//prevent from closing the app for good by setting the closing args to cancel
 			//all we need to do is hide the form until we need it again
+			//application exit and shutdown close it
+			if (e.CloseReason != CloseReason.UserClosing) return;
 			e.Cancel = true;
 			Hide();
 		}
