@@ -165,6 +165,10 @@ namespace Welveno.Tests
             Assert.False(next.Enabled);
             fillFaxInfo(info, "Bob", "bob@example.com", "7654321", "");
             Assert.False(next.Enabled);
+            // A long e-mail without an at-sign is refused at once.
+            program.Post(() => fillFaxInfo(info, "Bob", new string('b', 40), "7654321", "Letter"));
+            ProgramFixture.WaitFor(() => ProgramFixture.Get<TextBox>(info, "subjectBox").Text == "Letter", 10);
+            Assert.False(next.Enabled);
             program.OnUi(info.Hide);
         }
     }

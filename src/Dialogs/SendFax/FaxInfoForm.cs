@@ -499,7 +499,9 @@ namespace Welveno.Dialogs.SendFax
 
 			if(emailBox.Text.Trim().Length>0)
 			{
-				string emailPattern = @"^((?:(?:(?:[a-zA-Z0-9][\.\-\+_]?)*)[a-zA-Z0-9])+)\@((?:(?:(?:[a-zA-Z0-9][\.\-_]?){0,62})[a-zA-Z0-9])+)\.([a-zA-Z0-9]{2,6})$";	
+				// Letters and digits, with single separators between them; a separator must be
+				// followed by a letter or digit, so each character has one way to match.
+				string emailPattern = @"^([a-zA-Z0-9](?:[a-zA-Z0-9]|[\.\-\+_](?=[a-zA-Z0-9]))*)\@([a-zA-Z0-9](?:[a-zA-Z0-9]|[\.\-_](?=[a-zA-Z0-9]))*)\.([a-zA-Z0-9]{2,6})$";	
 				Match m = Regex.Match(emailBox.Text,emailPattern,RegexOptions.None);
 				valid = m.Success;
 			}
