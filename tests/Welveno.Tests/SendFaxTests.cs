@@ -169,6 +169,9 @@ namespace Welveno.Tests
             program.Post(() => fillFaxInfo(info, "Bob", new string('b', 40), "7654321", "Letter"));
             ProgramFixture.WaitFor(() => ProgramFixture.Get<TextBox>(info, "subjectBox").Text == "Letter", 10);
             Assert.False(next.Enabled);
+            program.OnUi(() => ProgramFixture.Get<ComboBox>(info, "countryComboBox").SelectedIndex = -1);
+            fillFaxInfo(info, "Bob", "bob@example.com", "7654321", "Letter");
+            Assert.False(next.Enabled);
             program.OnUi(info.Hide);
         }
     }

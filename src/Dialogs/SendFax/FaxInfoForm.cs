@@ -470,13 +470,13 @@ namespace Welveno.Dialogs.SendFax
 		private bool AllInputIsValid()
 		{
 			// Checking has a side effect: each failure icon is shown or hidden here, and the
-			// result is read back from those icons.
+			// result is read back from those icons; the country, which has no icon, must be chosen.
 			imgNameFail.Visible = !receiverNameIsValid();
 			imgRcptEmailFail.Visible  = !receiverEmailBoxIsValid();
 			imgFaxNumberFail.Visible = !numberBoxIsValid();
 			imgSubjectFail.Visible = !subjectIsValid();
 
-			return  (!imgNameFail.Visible && !imgFaxNumberFail.Visible && !imgRcptEmailFail.Visible && !imgSubjectFail.Visible);
+			return  (!imgNameFail.Visible && !imgFaxNumberFail.Visible && !imgRcptEmailFail.Visible && !imgSubjectFail.Visible && countryComboBox.SelectedIndex >= 0);
 		}
 
 
