@@ -482,8 +482,8 @@ namespace Welveno.Dialogs.SendFax
 
 		private bool subjectIsValid()
 		{
-			// Unlike the name, the subject is not trimmed before this check.
-			return (subjectBox.Text.Length > 0);
+			// Trimmed as the name is, since the subject is saved trimmed.
+			return (subjectBox.Text.Trim().Length > 0);
 		}
 
 		private bool receiverNameIsValid()
