@@ -228,9 +228,9 @@ namespace Welveno.Dialogs.SendFax
 
 		private void updateFaxData() 
 		{
-			// Waits for the loader thread so the files restored by load are in the list before it
-			// is read back into the shared job.
-			formLoaderThread.Join();
+			// The files restored by load are added on this thread, through an Invoke that load
+			// queues as soon as the form is made, so they are in the list before a click on it is
+			// handled. Waiting here for load, which then waits on this thread, would hang the form.
 			ArrayList fileNames = new ArrayList();
 
 			foreach(ListViewItem item in fileList.Items) 
@@ -254,17 +254,19 @@ namespace Welveno.Dialogs.SendFax
 		private void load() 
 		{
 			FaxData faxData = FaxData.instance();
-			allowDuplicatesCheckBox.Checked = faxData.AllowDuplicates;
+			// Runs on the loader thread, so the controls are touched through Invoke on the form's
+			// own thread; only the wait for the downloads stays here.
+			this.Invoke((MethodInvoker) delegate { allowDuplicatesCheckBox.Checked = faxData.AllowDuplicates; });
 			object[] fileObjects = faxData.FileList;
 			String[] fileNames = new String[fileObjects.Length];
 			// The saved list comes back as object[]; each element must be a string or the copy
 			// throws.
 			Array.Copy(fileObjects,0,fileNames,0,fileObjects.Length);
-			addToFileList(fileNames);
+			this.Invoke((MethodInvoker) delegate { addToFileList(fileNames); });
 			// Blocks until FaxData reports that everything has downloaded; only then is Browse
 			// enabled.
 			faxData.waitForEverythingToDownload();
-			selectFilesButton.Enabled = true;
+			this.Invoke((MethodInvoker) delegate { selectFilesButton.Enabled = true; });
 		}
 
 		private void fileList_DragOver(object sender, System.Windows.Forms.DragEventArgs e)
