@@ -271,7 +271,7 @@ namespace Welveno.Dialogs.SendFax
 
 		private void fileList_DragOver(object sender, System.Windows.Forms.DragEventArgs e)
 		{
-			if(e.Data != null) 
+			if(e.Data != null && e.Data.GetDataPresent(DataFormats.FileDrop)) 
 			{
 				e.Effect = DragDropEffects.Copy;
 			}
@@ -382,15 +382,15 @@ namespace Welveno.Dialogs.SendFax
 		}
 		
 		/// <summary>
-		/// Any failure to open for writing counts as locked, so read-only or access-denied files
-		/// are rejected too.
+		/// Any failure to open for writing counts as locked, so read-only, access-denied or missing
+		/// files are rejected too.
 		/// </summary>
 		private bool isLocked(FileInfo file) 
 		{
 			bool locked = false;
 			try 
 			{
-				FileStream stream=file.OpenWrite();
+				FileStream stream=file.Open(FileMode.Open, FileAccess.Write);
 				stream.Close();
 			} 
 			catch(Exception e) 
