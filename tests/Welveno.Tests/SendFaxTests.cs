@@ -95,6 +95,22 @@ namespace Welveno.Tests
         }
 
         [Fact]
+        public void UploadThatFailsIsReportedOnTheSendStep()
+        {
+            string file = NewFile("letter.txt", "Moved away before sending");
+            SendFaxForm send = openSendStep(file);
+            File.Delete(file);
+
+            program.Post(ProgramFixture.Get<Button>(send, "sendButton").PerformClick);
+
+            Assert.Equal("File Upload Error", ProgramFixture.AnswerMessageBox()[0]);
+            Label summary = ProgramFixture.Get<Label>(send, "summaryBox");
+            ProgramFixture.WaitFor(() => summary.Text.Length > 0);
+            Assert.StartsWith("Sorry, there was an error sending your fax.", summary.Text);
+            program.OnUi(send.Hide);
+        }
+
+        [Fact]
         public void UnsupportedFileIsRefused()
         {
             string file = NewFile("drawing.xyz", "not a document");

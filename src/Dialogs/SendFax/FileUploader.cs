@@ -92,8 +92,9 @@ namespace Welveno.Dialogs.SendFax
 			catch (Exception e)
 			{
 				SubmitError.LogError(e);
-				MessageBox.Show(this, errorMessage, "File Upload Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				this.Invoke((MethodInvoker) delegate { MessageBox.Show(this, errorMessage, "File Upload Error", MessageBoxButtons.OK, MessageBoxIcon.Error); });
 				this.Invoke(this.updateProgress, new object[] {"File upload failed", 0});
+				((SendFaxForm) Parent).Invoke(((SendFaxForm) Parent).fileUploaded, new object[] {false, errorMessage});
 			}				
         }
 
