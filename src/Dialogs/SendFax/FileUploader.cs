@@ -136,8 +136,9 @@ namespace Welveno.Dialogs.SendFax
             // Takes the text after the last directory separator, so "C:\docs\fax.pdf" shows as
             // "fax.pdf".
             String fileName = src.Split(Path.DirectorySeparatorChar)[src.Split(Path.DirectorySeparatorChar).Length - 1]; //some work to get just the file name out of the path
-			// Float division keeps the fraction before scaling; 512 of 2048 bytes gives 25.
-			int progress = (int) (100f * ((float) transferredBytes /  totalBytes));
+			// Float division keeps the fraction before scaling; 512 of 2048 bytes gives 25. An empty
+			// file counts as done.
+			int progress = totalBytes == 0 ? 100 : (int) (100f * ((float) transferredBytes /  totalBytes));
 			// Transfer events arrive off the UI thread, so the controls are updated through
 			// Invoke.
 			this.Invoke(updateProgress, new object[] {"Uploading " + fileName + "...", progress});
