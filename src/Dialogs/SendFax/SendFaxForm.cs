@@ -86,9 +86,9 @@ namespace Welveno.Dialogs.SendFax
 				if(sendButton.Text.Equals("Preview Fax"))
 				{
 					Process.Start(FaxData.instance().PreparedFaxInfo.HTTPPreparedFile);
-					this.previewCheckBox.Enabled = false;
 					sendButton.Text = "Send Fax";
 					this.enableButtons();
+					this.previewCheckBox.Enabled = false;
 				}
 				else
 				{
@@ -128,9 +128,9 @@ namespace Welveno.Dialogs.SendFax
 				if(sendButton.Text.Equals("Preview Fax"))
 				{
 					Process.Start(FaxData.instance().PreparedFaxInfo.HTTPPreparedFile);
-					this.previewCheckBox.Enabled = false;
 					sendButton.Text = "Send Fax";
 					this.enableButtons();
+					this.previewCheckBox.Enabled = false;
 				}
 				else
 				{
