@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
+using CookComputing.XmlRpc;
 using Welveno.Dialogs;
 using Welveno.Dialogs.SendFax;
+using Welveno.XMLRPC;
 using Xunit;
 
 namespace Welveno.Tests
@@ -92,6 +95,22 @@ namespace Welveno.Tests
         }
 
         [Fact]
+        public void UploadThatFailsIsReportedOnTheSendStep()
+        {
+            string file = NewFile("letter.txt", "Moved away before sending");
+            SendFaxForm send = openSendStep(file);
+            File.Delete(file);
+
+            program.Post(ProgramFixture.Get<Button>(send, "sendButton").PerformClick);
+
+            Assert.Equal("File Upload Error", ProgramFixture.AnswerMessageBox()[0]);
+            Label summary = ProgramFixture.Get<Label>(send, "summaryBox");
+            ProgramFixture.WaitFor(() => summary.Text.Length > 0);
+            Assert.StartsWith("Sorry, there was an error sending your fax.", summary.Text);
+            program.OnUi(send.Hide);
+        }
+
+        [Fact]
         public void UnsupportedFileIsRefused()
         {
             string file = NewFile("drawing.xyz", "not a document");
@@ -101,6 +120,45 @@ namespace Welveno.Tests
 
             Assert.Equal("Files with extension .xyz are not supported", ProgramFixture.AnswerMessageBox()[1]);
             Assert.Empty(ProgramFixture.Get<ListView>(select, "fileList").Items);
+        }
+
+        [Fact]
+        public void CountriesAndFileTypesThatFailedToDownloadMatchNothing()
+        {
+            XmlRpcClientProtocol proxy = ProgramFixture.Get<XmlRpcClientProtocol>(EvbeBexClient.Instance, "rpcClient");
+            FieldInfo shared = typeof(FaxData).GetField("theInstance", BindingFlags.NonPublic | BindingFlags.Static);
+            object saved = shared.GetValue(null);
+            string url = proxy.Url;
+            try
+            {
+                proxy.Url = "http://localhost:9/";
+                shared.SetValue(null, null);
+                FaxData.instance().waitForEverythingToDownload();
+
+                Assert.Null(FaxData.instance().SelectSupportedCountryFromFaxNumber("+447654321"));
+                Assert.Null(FaxData.instance().SelectSupportedCountryFromISOCode("GB"));
+                Assert.Null(FaxData.instance().getCountryFromId(3));
+                Assert.False(FaxData.instance().isExtensionSupported("pdf"));
+            }
+            finally
+            {
+                proxy.Url = url;
+                shared.SetValue(null, saved);
+            }
+        }
+
+        [Fact]
+        public void WizardStepsHideWhenTheUserClosesThemAndCloseOnExitOrShutdown()
+        {
+            foreach (Form form in new Form[] {GlobalForms.SelectFilesToFaxFrm, GlobalForms.FaxInfoFrm})
+            {
+                FormClosingEventArgs user = new FormClosingEventArgs(CloseReason.UserClosing, false);
+                FormClosingEventArgs exit = new FormClosingEventArgs(CloseReason.ApplicationExitCall, false);
+                FormClosingEventArgs shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+                program.OnUi(() => Array.ForEach(new[] {user, exit, shutdown}, e => ProgramFixture.Call(form, "OnFormClosing", e)));
+                Assert.True(user.Cancel);
+                Assert.False(exit.Cancel || shutdown.Cancel);
+            }
         }
 
         [Fact]
@@ -122,6 +180,13 @@ namespace Welveno.Tests
             fillFaxInfo(info, " ", "bob@example.com", "7654321", "Letter");
             Assert.False(next.Enabled);
             fillFaxInfo(info, "Bob", "bob@example.com", "7654321", "");
+            Assert.False(next.Enabled);
+            // A long e-mail without an at-sign is refused at once.
+            program.Post(() => fillFaxInfo(info, "Bob", new string('b', 40), "7654321", "Letter"));
+            ProgramFixture.WaitFor(() => ProgramFixture.Get<TextBox>(info, "subjectBox").Text == "Letter", 10);
+            Assert.False(next.Enabled);
+            program.OnUi(() => ProgramFixture.Get<ComboBox>(info, "countryComboBox").SelectedIndex = -1);
+            fillFaxInfo(info, "Bob", "bob@example.com", "7654321", "Letter");
             Assert.False(next.Enabled);
             program.OnUi(info.Hide);
         }

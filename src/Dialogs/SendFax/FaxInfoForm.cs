@@ -470,20 +470,20 @@ namespace Welveno.Dialogs.SendFax
 		private bool AllInputIsValid()
 		{
 			// Checking has a side effect: each failure icon is shown or hidden here, and the
-			// result is read back from those icons.
+			// result is read back from those icons; the country, which has no icon, must be chosen.
 			imgNameFail.Visible = !receiverNameIsValid();
 			imgRcptEmailFail.Visible  = !receiverEmailBoxIsValid();
 			imgFaxNumberFail.Visible = !numberBoxIsValid();
 			imgSubjectFail.Visible = !subjectIsValid();
 
-			return  (!imgNameFail.Visible && !imgFaxNumberFail.Visible && !imgRcptEmailFail.Visible && !imgSubjectFail.Visible);
+			return  (!imgNameFail.Visible && !imgFaxNumberFail.Visible && !imgRcptEmailFail.Visible && !imgSubjectFail.Visible && countryComboBox.SelectedIndex >= 0);
 		}
 
 
 		private bool subjectIsValid()
 		{
-			// Unlike the name, the subject is not trimmed before this check.
-			return (subjectBox.Text.Length > 0);
+			// Trimmed as the name is, since the subject is saved trimmed.
+			return (subjectBox.Text.Trim().Length > 0);
 		}
 
 		private bool receiverNameIsValid()
@@ -499,7 +499,9 @@ namespace Welveno.Dialogs.SendFax
 
 			if(emailBox.Text.Trim().Length>0)
 			{
-				string emailPattern = @"^((?:(?:(?:[a-zA-Z0-9][\.\-\+_]?)*)[a-zA-Z0-9])+)\@((?:(?:(?:[a-zA-Z0-9][\.\-_]?){0,62})[a-zA-Z0-9])+)\.([a-zA-Z0-9]{2,6})$";	
+				// Letters and digits, with single separators between them; a separator must be
+				// followed by a letter or digit, so each character has one way to match.
+				string emailPattern = @"^([a-zA-Z0-9](?:[a-zA-Z0-9]|[\.\-\+_](?=[a-zA-Z0-9]))*)\@([a-zA-Z0-9](?:[a-zA-Z0-9]|[\.\-_](?=[a-zA-Z0-9]))*)\.([a-zA-Z0-9]{2,6})$";	
 				Match m = Regex.Match(emailBox.Text,emailPattern,RegexOptions.None);
 				valid = m.Success;
 			}
@@ -562,8 +564,10 @@ namespace Welveno.Dialogs.SendFax
 
 		private void FaxInfoForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
 		{
-			// Closing is always turned into a hide, so the single instance stays alive for the
+			// A close by the user is turned into a hide, so the single instance stays alive for the
 			// wizard to show again; disposing it would break later Show calls on the shared form.
+			// Application exit and shutdown close it.
+			if (e.CloseReason != CloseReason.UserClosing) return;
 			e.Cancel = true;
 			Hide();
 		}

@@ -92,8 +92,9 @@ namespace Welveno.Dialogs.SendFax
 			catch (Exception e)
 			{
 				SubmitError.LogError(e);
-				MessageBox.Show(this, errorMessage, "File Upload Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				this.Invoke((MethodInvoker) delegate { MessageBox.Show(this, errorMessage, "File Upload Error", MessageBoxButtons.OK, MessageBoxIcon.Error); });
 				this.Invoke(this.updateProgress, new object[] {"File upload failed", 0});
+				((SendFaxForm) Parent).Invoke(((SendFaxForm) Parent).fileUploaded, new object[] {false, errorMessage});
 			}				
         }
 
@@ -135,8 +136,9 @@ namespace Welveno.Dialogs.SendFax
             // Takes the text after the last directory separator, so "C:\docs\fax.pdf" shows as
             // "fax.pdf".
             String fileName = src.Split(Path.DirectorySeparatorChar)[src.Split(Path.DirectorySeparatorChar).Length - 1]; //some work to get just the file name out of the path
-			// Float division keeps the fraction before scaling; 512 of 2048 bytes gives 25.
-			int progress = (int) (100f * ((float) transferredBytes /  totalBytes));
+			// Float division keeps the fraction before scaling; 512 of 2048 bytes gives 25. An empty
+			// file counts as done.
+			int progress = totalBytes == 0 ? 100 : (int) (100f * ((float) transferredBytes /  totalBytes));
 			// Transfer events arrive off the UI thread, so the controls are updated through
 			// Invoke.
 			this.Invoke(updateProgress, new object[] {"Uploading " + fileName + "...", progress});

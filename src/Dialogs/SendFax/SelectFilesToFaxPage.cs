@@ -228,9 +228,9 @@ namespace Welveno.Dialogs.SendFax
 
 		private void updateFaxData() 
 		{
-			// Waits for the loader thread so the files restored by load are in the list before it
-			// is read back into the shared job.
-			formLoaderThread.Join();
+			// The files restored by load are added on this thread, through an Invoke that load
+			// queues as soon as the form is made, so they are in the list before a click on it is
+			// handled. Waiting here for load, which then waits on this thread, would hang the form.
 			ArrayList fileNames = new ArrayList();
 
 			foreach(ListViewItem item in fileList.Items) 
@@ -254,22 +254,24 @@ namespace Welveno.Dialogs.SendFax
 		private void load() 
 		{
 			FaxData faxData = FaxData.instance();
-			allowDuplicatesCheckBox.Checked = faxData.AllowDuplicates;
+			// Runs on the loader thread, so the controls are touched through Invoke on the form's
+			// own thread; only the wait for the downloads stays here.
+			this.Invoke((MethodInvoker) delegate { allowDuplicatesCheckBox.Checked = faxData.AllowDuplicates; });
 			object[] fileObjects = faxData.FileList;
 			String[] fileNames = new String[fileObjects.Length];
 			// The saved list comes back as object[]; each element must be a string or the copy
 			// throws.
 			Array.Copy(fileObjects,0,fileNames,0,fileObjects.Length);
-			addToFileList(fileNames);
+			this.Invoke((MethodInvoker) delegate { addToFileList(fileNames); });
 			// Blocks until FaxData reports that everything has downloaded; only then is Browse
 			// enabled.
 			faxData.waitForEverythingToDownload();
-			selectFilesButton.Enabled = true;
+			this.Invoke((MethodInvoker) delegate { selectFilesButton.Enabled = true; });
 		}
 
 		private void fileList_DragOver(object sender, System.Windows.Forms.DragEventArgs e)
 		{
-			if(e.Data != null) 
+			if(e.Data != null && e.Data.GetDataPresent(DataFormats.FileDrop)) 
 			{
 				e.Effect = DragDropEffects.Copy;
 			}
@@ -380,15 +382,15 @@ namespace Welveno.Dialogs.SendFax
 		}
 		
 		/// <summary>
-		/// Any failure to open for writing counts as locked, so read-only or access-denied files
-		/// are rejected too.
+		/// Any failure to open for writing counts as locked, so read-only, access-denied or missing
+		/// files are rejected too.
 		/// </summary>
 		private bool isLocked(FileInfo file) 
 		{
 			bool locked = false;
 			try 
 			{
-				FileStream stream=file.OpenWrite();
+				FileStream stream=file.Open(FileMode.Open, FileAccess.Write);
 				stream.Close();
 			} 
 			catch(Exception e) 
@@ -455,6 +457,8 @@ namespace Welveno.Dialogs.SendFax
 		{
 			//prevent from closing the app for good by setting the closing args to cancel
 			//all we need to do is hide the form until we need it again
+			//application exit and shutdown close it
+			if (e.CloseReason != CloseReason.UserClosing) return;
 			e.Cancel = true;
 			Hide();
 		}
