@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using CookComputing.XmlRpc;
 using Welveno.Dialogs;
 using Welveno.Dialogs.SendFax;
-using Welveno.XMLRPC;
 using Xunit;
 
 namespace Welveno.Tests
@@ -125,15 +123,15 @@ namespace Welveno.Tests
         [Fact]
         public void CountriesAndFileTypesThatFailedToDownloadMatchNothing()
         {
-            XmlRpcClientProtocol proxy = ProgramFixture.Get<XmlRpcClientProtocol>(EvbeBexClient.Instance, "rpcClient");
             FieldInfo shared = typeof(FaxData).GetField("theInstance", BindingFlags.NonPublic | BindingFlags.Static);
             object saved = shared.GetValue(null);
-            string url = proxy.Url;
             try
             {
-                proxy.Url = "http://localhost:9/";
-                shared.SetValue(null, null);
-                FaxData.instance().waitForEverythingToDownload();
+                ProgramFixture.WithServiceUnreachable(() =>
+                {
+                    shared.SetValue(null, null);
+                    FaxData.instance().waitForEverythingToDownload();
+                });
 
                 Assert.Null(FaxData.instance().SelectSupportedCountryFromFaxNumber("+447654321"));
                 Assert.Null(FaxData.instance().SelectSupportedCountryFromISOCode("GB"));
@@ -142,22 +140,7 @@ namespace Welveno.Tests
             }
             finally
             {
-                proxy.Url = url;
                 shared.SetValue(null, saved);
-            }
-        }
-
-        [Fact]
-        public void WizardStepsHideWhenTheUserClosesThemAndCloseOnExitOrShutdown()
-        {
-            foreach (Form form in new Form[] {GlobalForms.SelectFilesToFaxFrm, GlobalForms.FaxInfoFrm})
-            {
-                FormClosingEventArgs user = new FormClosingEventArgs(CloseReason.UserClosing, false);
-                FormClosingEventArgs exit = new FormClosingEventArgs(CloseReason.ApplicationExitCall, false);
-                FormClosingEventArgs shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
-                program.OnUi(() => Array.ForEach(new[] {user, exit, shutdown}, e => ProgramFixture.Call(form, "OnFormClosing", e)));
-                Assert.True(user.Cancel);
-                Assert.False(exit.Cancel || shutdown.Cancel);
             }
         }
 

@@ -97,6 +97,22 @@ namespace Welveno.Tests
         }
 
         [Fact]
+        public void TaskFormsHideWhenTheUserClosesThemAndCloseOnExitOrShutdown()
+        {
+            foreach (Form form in new Form[] {GlobalForms.SelectFilesToFaxFrm, GlobalForms.FaxInfoFrm, GlobalForms.PreferencesFrm,
+                GlobalForms.AddFaxItCreditFrm, GlobalForms.ViewMyFaxesFrm, GlobalForms.ChangePasswordFrm,
+                GlobalForms.TermsAndConditionsFrm, GlobalForms.SupportedFilesFrm})
+            {
+                FormClosingEventArgs user = new FormClosingEventArgs(CloseReason.UserClosing, false);
+                FormClosingEventArgs exit = new FormClosingEventArgs(CloseReason.ApplicationExitCall, false);
+                FormClosingEventArgs shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+                program.OnUi(() => Array.ForEach(new[] {user, exit, shutdown}, e => ProgramFixture.Call(form, "OnFormClosing", e)));
+                Assert.True(user.Cancel);
+                Assert.False(exit.Cancel || shutdown.Cancel);
+            }
+        }
+
+        [Fact]
         public void BugReportIsWrittenToTheErrorLog()
         {
             string message = "fatal " + Guid.NewGuid();
