@@ -21,8 +21,10 @@ namespace Welveno.Logging
 		
 		/// <summary>
 		/// Failures while logging are only written to the console and never reach the caller;
-		/// LogType values other than ERROR and INFO are ignored.
+		/// LogType values other than ERROR and INFO are ignored. One call at a time, since the
+		/// threads share the two writers.
 		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
 		public static void log(LogType level, string message)
 		{
 			try
