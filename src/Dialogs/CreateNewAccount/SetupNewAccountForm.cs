@@ -20,6 +20,7 @@ namespace Welveno.Dialogs.CreateNewAccount {
         private System.ComponentModel.Container components = null;
         private string termsAndConditions;
         private string termsAndConditionsURL;
+        private const string FALLBACK_TERMS_AND_CONDITIONS_URL = "https://www.fax-service.example/app/template/TermsAndConditions.vm";
         private System.Threading.Thread termsAndConditionsThread;
         private System.Windows.Forms.GroupBox loginInfoGroup;
         private System.Windows.Forms.PictureBox loginInfoIcon;
@@ -76,7 +77,7 @@ namespace Welveno.Dialogs.CreateNewAccount {
 				termsAndConditionsThread.Start();
 			} catch(Exception e) {
                 SubmitError.LogError(e);
-				this.termsAndConditionsURL = "https://www.fax-service.example/app/template/TermsAndConditions.vm";
+				this.termsAndConditionsURL = FALLBACK_TERMS_AND_CONDITIONS_URL;
 			}
 		}
 
@@ -95,7 +96,7 @@ namespace Welveno.Dialogs.CreateNewAccount {
                 }
 			} catch(Exception e) {
                 SubmitError.LogError(e);
-				this.termsAndConditionsURL = "https://www.fax-service.example/app/template/TermsAndConditions.vm";
+				this.termsAndConditionsURL = FALLBACK_TERMS_AND_CONDITIONS_URL;
             }
 		}
 
