@@ -848,10 +848,10 @@ namespace Welveno.Dialogs
 		{
 			// The running copy stored its own window handle under the M_GUID property in
 			// MainApplicationUI_Load. Any other window returns zero here.
-			IntPtr retSTR = Win32.GetProp(hWnd, M_GUID);
-			if (retSTR.ToInt32() != 0)
+			IntPtr storedHandle = Win32.GetProp(hWnd, M_GUID);
+			if (storedHandle.ToInt32() != 0)
 			{
-				prevPtr = retSTR;
+				prevPtr = storedHandle;
 				// Returning 0 stops EnumWindows at the first match. Returning 1 moves on to the
 				// next top-level window.
 				return 0;

@@ -112,19 +112,19 @@ namespace Welveno.Preferences {
 			try {
 				XmlRpcStruct[] rpcCountries = EvbeBexClient.Instance.getSupportedCountryList();
 
-				ArrayList temp = new ArrayList();
+				ArrayList supportedCountriesList = new ArrayList();
 				foreach (XmlRpcStruct rpcCountry in rpcCountries) {
 					// Only rows with Status 1 are kept. The combo rows and supportedCountries are
 					// filled in the same order, so their positions line up.
 					if (Convert.ToInt32(rpcCountry["Status"]) == 1) {
 						SupportedCountry supportedCountry = new SupportedCountry(rpcCountry);
-						temp.Add(supportedCountry);
+						supportedCountriesList.Add(supportedCountry);
 						countryCodeCombo.Items.Add(supportedCountry.Country + " (+" + supportedCountry.CountryCode + ")");
 					}
 				}
 
-				supportedCountries = new SupportedCountry[temp.Count];
-				temp.CopyTo(0,supportedCountries,0,supportedCountries.Length);
+				supportedCountries = new SupportedCountry[supportedCountriesList.Count];
+				supportedCountriesList.CopyTo(0,supportedCountries,0,supportedCountries.Length);
 			} catch(Exception e) {
 				SubmitError.LogError(e);
 			}
@@ -146,14 +146,14 @@ namespace Welveno.Preferences {
 						// only matters for a value sitting just below a cent boundary. For
 						// example, 9.99 becomes 9.9901 and still shows "$9.99".
 						double usd = Convert.ToDouble(creditAmounts[x].USDAmount, CultureInfo.GetCultureInfo("en-US")) + 0.0001;
-						double usdDBonus = Convert.ToDouble(creditAmounts[x].USDBonus, CultureInfo.GetCultureInfo("en-US"));
+						double usdBonus = Convert.ToDouble(creditAmounts[x].USDBonus, CultureInfo.GetCultureInfo("en-US"));
 						// The output uses the current culture's group and decimal separators. For
 						// example, 1234.5 with a bonus of 5 gives "$1,234.50 ($5.00 Bonus
 						// Credit)".
-						if (usdDBonus == 0)
+						if (usdBonus == 0)
 							creditAmountCombo.Items.Add(usd.ToString("$#,###,###,##0.00"));
 						else
-							creditAmountCombo.Items.Add(usd.ToString("$#,###,###,##0.00") + usdDBonus.ToString(" ($#,###,###,##0.00 Bonus Credit)"));
+							creditAmountCombo.Items.Add(usd.ToString("$#,###,###,##0.00") + usdBonus.ToString(" ($#,###,###,##0.00 Bonus Credit)"));
 					}
 				}
 			} catch(Exception e) {
@@ -182,7 +182,7 @@ namespace Welveno.Preferences {
 				countryCodeCombo.SelectedIndex = preferenceData.DefaultCountryIndex;
 
 			disableCoverLetterCheckbox.Checked = preferenceData.DisableAutoCoverPage;
-			alternateEmailCheckbox.Checked = preferenceData.UseAltEmailAdddress;
+			alternateEmailCheckbox.Checked = preferenceData.UseAltEmailAddress;
 			altEmailBox.Text = preferenceData.AltEmailAddress.Equals("") ? "" : preferenceData.AltEmailAddress;
 
 			// Wait for the thread to finish
@@ -490,7 +490,7 @@ namespace Welveno.Preferences {
 			this.disableCoverLetterCheckbox.Size = new System.Drawing.Size(152, 24);
 			this.disableCoverLetterCheckbox.TabIndex = 10;
 			this.disableCoverLetterCheckbox.Text = "Disable cover page";
-			this.disableCoverLetterCheckbox.CheckedChanged += new System.EventHandler(this.coverSheetCheckbox_CheckedChanged);
+			this.disableCoverLetterCheckbox.CheckedChanged += new System.EventHandler(this.disableCoverLetterCheckbox_CheckedChanged);
 			// 
 			// altEmailBox
 			// 
@@ -858,7 +858,7 @@ namespace Welveno.Preferences {
 			// loaded.
 			preferenceData.DefaultCountryIndex = countryCodeCombo.SelectedIndex;
 			preferenceData.UseDefaultCountry = defaultCountryCheckbox.Checked;
-			preferenceData.UseAltEmailAdddress = alternateEmailCheckbox.Checked;
+			preferenceData.UseAltEmailAddress = alternateEmailCheckbox.Checked;
 			preferenceData.AltEmailAddress = altEmailBox.Text.Trim();
 			preferenceData.BillingName = ccNameBox.Text.Trim();
 			preferenceData.BillingAddress = ccAddressBox.Text.Trim();
@@ -928,7 +928,7 @@ namespace Welveno.Preferences {
 			this.updateApplyButton();
 		}
 
-		private void coverSheetCheckbox_CheckedChanged(object sender, System.EventArgs e) {
+		private void disableCoverLetterCheckbox_CheckedChanged(object sender, System.EventArgs e) {
 			this.updateApplyButton();
 		}
 

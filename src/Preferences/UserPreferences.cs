@@ -293,10 +293,10 @@ namespace Welveno.Preferences
                 settingsFile.writeValue(ACCOUNT_SETTINGS_SECTION_TITLE, PRIMARY_FAX_KEY, (string)accountSettingsTable[PRIMARY_FAX_KEY]);
 
                 byte[] encryptedClientName = encrypt(convertCharsToBytes("YOUR_CLIENT_NAME".ToCharArray()));
-                byte[] encryptedPassword2 = encrypt(convertCharsToBytes("YOUR_CLIENT_PASSWORD".ToCharArray()));
+                byte[] encryptedClientPassword = encrypt(convertCharsToBytes("YOUR_CLIENT_PASSWORD".ToCharArray()));
                 settingsFile.writeValue(XMLRPC_SETTINGS_SECTION_TITLE, HOST_NAME_KEY, (string)xmlrpcSettingsTable[HOST_NAME_KEY]);
                 settingsFile.writeValue(XMLRPC_SETTINGS_SECTION_TITLE, CLIENT_NAME_KEY, byteArrayToDelimitedString(encryptedClientName));
-                settingsFile.writeValue(XMLRPC_SETTINGS_SECTION_TITLE, CLIENT_PASSWORD_KEY, byteArrayToDelimitedString(encryptedPassword2));
+                settingsFile.writeValue(XMLRPC_SETTINGS_SECTION_TITLE, CLIENT_PASSWORD_KEY, byteArrayToDelimitedString(encryptedClientPassword));
                 settingsFile.writeValue(XMLRPC_SETTINGS_SECTION_TITLE, REFERRAL_MEDIUM_KEY, (string)xmlrpcSettingsTable[REFERRAL_MEDIUM_KEY]);
 
                 settingsFile.writeValue(APP_SETTINGS_SECTION_TITLE, TOP_UP_AMOUNT_INDEX_KEY, Convert.ToString(applicationSettingsTable[TOP_UP_AMOUNT_INDEX_KEY]));
@@ -328,11 +328,11 @@ namespace Welveno.Preferences
 		/// <returns>The array of bytes.</returns>
 		public byte[] delimitedStringToByteArray( string str )
 		{
-			string[] temp = str.Split( ';' );
-			byte[] result = new byte[temp.Length];
-			for( int i = 0; i < temp.Length; i++ )
+			string[] parts = str.Split( ';' );
+			byte[] result = new byte[parts.Length];
+			for( int i = 0; i < parts.Length; i++ )
 			{
-				int tempInt = Convert.ToInt32( temp[i] );
+				int tempInt = Convert.ToInt32( parts[i] );
 				result[i] = Convert.ToByte( tempInt );
 			}
 			return result;
@@ -345,12 +345,12 @@ namespace Welveno.Preferences
 		/// <returns>The converted string.</returns>
 		public string byteArrayToDelimitedString( byte[] bytes )
 		{
-			String[] ba = new String[bytes.Length];
+			String[] parts = new String[bytes.Length];
 			for( int i = 0; i < bytes.Length; i++ )
 			{
-				ba[i] = Convert.ToString( bytes[i] );
+				parts[i] = Convert.ToString( bytes[i] );
 			}
-			return String.Join( ";", ba );
+			return String.Join( ";", parts );
 		}
 
 		/// <summary>
@@ -586,7 +586,7 @@ namespace Welveno.Preferences
 		/// <summary>
 		/// Sets or gets whether to use an alternate email address.
 		/// </summary>
-		public bool UseAltEmailAdddress
+		public bool UseAltEmailAddress
 		{
 			get { return Convert.ToBoolean( applicationSettingsTable[USE_ALTERNATE_EMAIL_KEY] ); }
 			set { applicationSettingsTable[USE_ALTERNATE_EMAIL_KEY] = value; }

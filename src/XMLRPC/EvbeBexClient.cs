@@ -319,16 +319,16 @@ namespace Welveno.XMLRPC
         /// </summary>
         /// <param name="username">Username</param>
         /// <param name="pass">Password</param>
-        /// <param name="oldPass">New password</param>
-        /// <param name="confirmOldPass">Confirmation of new password</param>
+        /// <param name="newPass">New password</param>
+        /// <param name="confirmNewPass">Confirmation of new password</param>
         /// <returns></returns>
-        public XmlRpcStruct changeUserPassword(string username, string pass, string oldPass, string confirmOldPass)
+        public XmlRpcStruct changeUserPassword(string username, string pass, string newPass, string confirmNewPass)
         {
             XmlRpcStruct args = new XmlRpcStruct();
             args.Add("Username", username);
             args.Add("Password", pass);
-            args.Add("NewPassword", oldPass);
-            args.Add("ConfirmPassword", confirmOldPass);
+            args.Add("NewPassword", newPass);
+            args.Add("ConfirmPassword", confirmNewPass);
 
             return rpcClient.changeUserPassword(args);
         }

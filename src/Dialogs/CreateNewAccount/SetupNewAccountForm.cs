@@ -61,8 +61,8 @@ namespace Welveno.Dialogs.CreateNewAccount {
 		/// </summary>
 		public SetupNewAccountForm() {
 			InitializeComponent();
-            ToolTip toolTip1 = new ToolTip();
-            toolTip1.SetToolTip(this.securePicture, "All information is transimtted securely over SSL");
+            ToolTip securityTip = new ToolTip();
+            securityTip.SetToolTip(this.securePicture, "All information is transimtted securely over SSL");
 			this.loadData();
 		}
 
@@ -482,7 +482,7 @@ namespace Welveno.Dialogs.CreateNewAccount {
             this.securePicture.SizeMode = System.Windows.Forms.PictureBoxSizeMode.CenterImage;
             this.securePicture.TabIndex = 17;
             this.securePicture.TabStop = false;
-            this.securePicture.Click += new System.EventHandler(this.securePicture_Click_1);
+            this.securePicture.Click += new System.EventHandler(this.securePicture_Click);
             // 
             // SetupNewAccountForm
             // 
@@ -594,7 +594,7 @@ namespace Welveno.Dialogs.CreateNewAccount {
                     userPrefs.PrimaryFax = "";
                     userPrefs.BusinessName = businessName;
                     userPrefs.DisableAutoCoverPage = false;
-                    userPrefs.UseAltEmailAdddress = false;
+                    userPrefs.UseAltEmailAddress = false;
                     userPrefs.AltEmailAddress = "";
                     userPrefs.DefaultCountryIndex = 0;
                     userPrefs.BillingName = "";
@@ -725,7 +725,7 @@ namespace Welveno.Dialogs.CreateNewAccount {
             if (this.DialogResult == DialogResult.None) this.DialogResult = DialogResult.Cancel;
 		}
 
-        private void securePicture_Click_1(object sender, EventArgs e)
+        private void securePicture_Click(object sender, EventArgs e)
         {
             System.Diagnostics.Process.Start("https://seal.godaddy.com/verifySeal?sealID=YOUR_SEAL_ID");
         }

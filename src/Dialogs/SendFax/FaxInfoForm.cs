@@ -300,7 +300,7 @@ namespace Welveno.Dialogs.SendFax
             this.disableCoverPageCheckbox.Size = new System.Drawing.Size(82, 42);
             this.disableCoverPageCheckbox.TabIndex = 6;
             this.disableCoverPageCheckbox.Text = "Disable cover page";
-            this.disableCoverPageCheckbox.CheckedChanged += new System.EventHandler(this.includeCoverLetterCheckBox_CheckedChanged);
+            this.disableCoverPageCheckbox.CheckedChanged += new System.EventHandler(this.disableCoverPageCheckbox_CheckedChanged);
             // 
             // subjectBox
             // 
@@ -437,7 +437,7 @@ namespace Welveno.Dialogs.SendFax
 		}
 
 
-		private void includeCoverLetterCheckBox_CheckedChanged(object sender, System.EventArgs e)
+		private void disableCoverPageCheckbox_CheckedChanged(object sender, System.EventArgs e)
 		{
 			commentsBox.Enabled = !disableCoverPageCheckbox.Checked;			
 		}

@@ -168,7 +168,7 @@ namespace Welveno.Dialogs.SendFax
 				request.Add("FaxNumber",data.FaxNumber);
 				request.Add("ReceiverName",data.RecipientName);
 				request.Add("Subject",data.Subject);
-				request.Add("SenderEmail",UserPreferences.instance().UseAltEmailAdddress? UserPreferences.instance().AltEmailAddress : UserPreferences.instance().EmailAddress);
+				request.Add("SenderEmail",UserPreferences.instance().UseAltEmailAddress? UserPreferences.instance().AltEmailAddress : UserPreferences.instance().EmailAddress);
 				request.Add("ReceiverEmail",data.RecipientEmail);
 				// Cover-page comments are sent as one newline-separated string.
 				request.Add("CoverPageComments",string.Join("\n",data.CoverLetterComments));

@@ -232,7 +232,7 @@ namespace Welveno.Dialogs
 		private string senderEmail()
 		{
 			UserPreferences prefs = UserPreferences.instance();
-			return prefs.UseAltEmailAdddress ? prefs.AltEmailAddress : prefs.EmailAddress;
+			return prefs.UseAltEmailAddress ? prefs.AltEmailAddress : prefs.EmailAddress;
 		}
 
 		/// <summary>
