@@ -22,7 +22,7 @@ namespace Welveno.Datatypes
             // Convert.ToInt32 accepts the status as int or string; any value other than 1 counts
             // as failure.
             this.Status = (Convert.ToInt32(data["Status"]) == 1);
-            if (this.Status == true)
+            if (this.Status)
             {
                 this.MaxPages = (int)data["MaxPages"];
                 this.MaxFileSizeBytes = (int)data["MaxFileSizeBytes"];

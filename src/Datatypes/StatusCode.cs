@@ -13,7 +13,7 @@ namespace Welveno.Datatypes
         public StatusCode(XmlRpcStruct data)
         {
             // Status is any value that converts to the integer 1; other numbers mean failure.
-            Status = (Convert.ToInt32(data["Status"]) == 1 ? true : false);
+            Status = Convert.ToInt32(data["Status"]) == 1;
 
             if (Status)
             {

@@ -92,8 +92,7 @@ namespace Welveno.Datatypes
 				// error value. A missing key gives null.
 				error = (string) xmlRpcStruct[ERROR_KEY];
 			}
-			UserInfo dto = new UserInfo(status, name, businessName, userEmail, primaryPhone, primaryFax, disableAutoCoverPage,receivingUser, personalLoginArgs, error);
-			return dto;
+			return new UserInfo(status, name, businessName, userEmail, primaryPhone, primaryFax, disableAutoCoverPage,receivingUser, personalLoginArgs, error);
 		}
 
 		public string PersonalLoginArgs

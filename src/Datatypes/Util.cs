@@ -17,17 +17,16 @@ namespace Welveno.Datatypes
 		
 		public TermsAndConditions(XmlRpcStruct data)
 		{
-            Hashtable hdata = (Hashtable)data;
             // The server signals success with Status 1; any other value, or a missing key that
             // converts to 0, counts as failure.
-            this.Status = Convert.ToInt32(hdata["Status"]) == 1;
+            this.Status = Convert.ToInt32(data["Status"]) == 1;
 			if(this.Status)
 			{
-				this.TandC = (string)hdata["TandC"];
+				this.TandC = (string)data["TandC"];
 			}
 			else
 			{
-				this.Error = (string)hdata["Error"];
+				this.Error = (string)data["Error"];
 			}
 		}
 	}
@@ -45,18 +44,17 @@ namespace Welveno.Datatypes
 		
 		public FaxStatus(XmlRpcStruct data)
 		{
-		    Hashtable hdata = (Hashtable) data;
-		    this.Status = Convert.ToInt32(hdata["Status"]) == 1;
+		    this.Status = Convert.ToInt32(data["Status"]) == 1;
 			if(Status)
 			{
 				// Direct string casts: if the server sends FaxStatusId as an integer this throws
 				// InvalidCastException.
-				this.FaxStatusId = (string) hdata["FaxStatusId"];
-				this.Description = (string) hdata["Description"];
+				this.FaxStatusId = (string) data["FaxStatusId"];
+				this.Description = (string) data["Description"];
 			}
 			else
 			{
-				this.Error = (string) hdata["Error"];
+				this.Error = (string) data["Error"];
 			}
 		}
 	}

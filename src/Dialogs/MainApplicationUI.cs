@@ -868,21 +868,14 @@ namespace Welveno.Dialogs
 
         protected override void WndProc(ref System.Windows.Forms.Message m)
         {
-            int intID;
-            string strData;
-            Win32.COPYDATASTRUCT mystr;
-            intID = m.Msg;
-            
-            if (intID == WM_COPYDATA)
+            if (m.Msg == WM_COPYDATA)
             {
-                strData = string.Empty;
-                mystr = new Win32.COPYDATASTRUCT();
-                mystr = (Win32.COPYDATASTRUCT)Marshal.PtrToStructure(m.LParam, typeof(Win32.COPYDATASTRUCT));
-                if (mystr.cbData > 0)
+                Win32.COPYDATASTRUCT copyData = (Win32.COPYDATASTRUCT)Marshal.PtrToStructure(m.LParam, typeof(Win32.COPYDATASTRUCT));
+                if (copyData.cbData > 0)
                 {
                     // cbData counts the bytes of the ANSI text and its terminating null, and only
                     // those are read. A message with cbData 0 is not parsed.
-                    strData = Marshal.PtrToStringAnsi(mystr.lpData, mystr.cbData - 1);
+                    string strData = Marshal.PtrToStringAnsi(copyData.lpData, copyData.cbData - 1);
                     Logger.log(LogType.INFO, "Received commands: " + strData);
                     ParseCommands(strData);
                 }
@@ -1079,9 +1072,9 @@ namespace Welveno.Dialogs
         {
             try
             {
-                var fd = Welveno.Dialogs.SendFax.FaxData.instance();
-                var vmff = GlobalForms.ViewMyFaxesFrm;
-                var p = GlobalForms.PreferencesFrm;
+                Welveno.Dialogs.SendFax.FaxData.instance();
+                _ = GlobalForms.ViewMyFaxesFrm;
+                _ = GlobalForms.PreferencesFrm;
                 // Call all the rest to download data
                 this.InitAllForms();
             }
@@ -1214,8 +1207,7 @@ namespace Welveno.Dialogs
 			//Send Message		
 			IntPtr stringBuffer = Marshal.StringToHGlobalAnsi(strData);
 			
-			Win32.COPYDATASTRUCT copyData;
-            copyData = new Win32.COPYDATASTRUCT();
+			Win32.COPYDATASTRUCT copyData = new Win32.COPYDATASTRUCT();
 			copyData.dwData = IntPtr.Zero;
 			// The size in bytes of the ANSI text and its terminating null, all of which is copied.
 			copyData.cbData = Encoding.Default.GetByteCount(strData) + 1;

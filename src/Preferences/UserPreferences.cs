@@ -95,13 +95,9 @@ namespace Welveno.Preferences
 		/// <returns>The encrypted data.</returns>
 		private byte[] encrypt( byte[] data )
 		{
-			byte[] IV = null;
-			byte[] Key = null;
 			Encryption.Encryptor encryptor = new Encryptor(EncryptionAlgorithm.Rijndael);
-			Key = System.Text.Encoding.ASCII.GetBytes( KEY );
-			IV = System.Text.Encoding.ASCII.GetBytes( "init vec" );
-			encryptor.IV = IV;
-			return encryptor.Encrypt(data, Key);
+			encryptor.IV = System.Text.Encoding.ASCII.GetBytes( "init vec" );
+			return encryptor.Encrypt(data, System.Text.Encoding.ASCII.GetBytes( KEY ));
 		}
 
 		/// <summary>
@@ -332,8 +328,7 @@ namespace Welveno.Preferences
 			byte[] result = new byte[parts.Length];
 			for( int i = 0; i < parts.Length; i++ )
 			{
-				int tempInt = Convert.ToInt32( parts[i] );
-				result[i] = Convert.ToByte( tempInt );
+				result[i] = Convert.ToByte( Convert.ToInt32( parts[i] ) );
 			}
 			return result;
 		}

@@ -556,9 +556,7 @@ namespace Welveno.XMLRPC
             XmlRpcStruct args = new XmlRpcStruct();
             args.Add("CountryId", countryId);
 
-            XmlRpcStruct resp = this.rpcClient.getPricingInfo(args);
-                       
-            return resp;
+            return this.rpcClient.getPricingInfo(args);
         }
 	}
 }

@@ -65,12 +65,11 @@ namespace Welveno.Dialogs.SendFax
         {
             UserPreferences userPreferences = UserPreferences.instance();	       
 
-            // fileList is always null at this point, so this always yields an empty array.
-            fileList = fileList == null ? new String[0] : this.fileList;
+            fileList = new String[0];
             allowDuplicates = false;
             // Index 0 means no country selected; the saved default is used only when the user
             // turned it on.
-            countryIndex = userPreferences.UseDefaultCountry ? (int)userPreferences.DefaultCountryIndex : 0;
+            countryIndex = userPreferences.UseDefaultCountry ? userPreferences.DefaultCountryIndex : 0;
             disableCoverLetter = userPreferences.DisableAutoCoverPage;
             coverLetterComments = new String[] {DEFAULT_COVER_LETTER_COMMENTS};
             this.CurrentProgress = FaxProgressEnum.READY_TO_UPLOAD;            
@@ -108,7 +107,7 @@ namespace Welveno.Dialogs.SendFax
             UserPreferences userPreferences = UserPreferences.instance();	       
 
             this.fileList = new string[0];
-            countryIndex = userPreferences.UseDefaultCountry ? (int) userPreferences.DefaultCountryIndex : 0;
+            countryIndex = userPreferences.UseDefaultCountry ? userPreferences.DefaultCountryIndex : 0;
             disableCoverLetter = userPreferences.DisableAutoCoverPage;
             coverLetterComments = new String[] {DEFAULT_COVER_LETTER_COMMENTS};
             this.CurrentProgress = FaxProgressEnum.READY_TO_UPLOAD;
@@ -362,8 +361,7 @@ namespace Welveno.Dialogs.SendFax
         /// </summary>
         public SupportedCountry getCountryFromId(Int32 id) 
         {
-            FaxData faxData = FaxData.instance();
-            SupportedCountry[] countries = faxData.SupportedCountries;
+            SupportedCountry[] countries = SupportedCountries;
             if (countries == null)
             {
                 return null;

@@ -257,11 +257,7 @@ namespace Welveno.Dialogs.SendFax
 			// Runs on the loader thread, so the controls are touched through Invoke on the form's
 			// own thread; only the wait for the downloads stays here.
 			this.Invoke((MethodInvoker) delegate { allowDuplicatesCheckBox.Checked = faxData.AllowDuplicates; });
-			object[] fileObjects = faxData.FileList;
-			String[] fileNames = new String[fileObjects.Length];
-			// The saved list comes back as object[]; each element must be a string or the copy
-			// throws.
-			Array.Copy(fileObjects,0,fileNames,0,fileObjects.Length);
+			String[] fileNames = faxData.FileList;
 			this.Invoke((MethodInvoker) delegate { addToFileList(fileNames); });
 			// Blocks until FaxData reports that everything has downloaded; only then is Browse
 			// enabled.
