@@ -27,7 +27,7 @@ namespace Welveno.Datatypes
             XmlRpcStatusEnum statusParam;
             string errorParam, downloadUrlParam, latestVersionParam;
             // Only a status of exactly 1 is success; every other value takes the failure branch.
-            if (Convert.ToInt32(xmlRpcStruct[STATUS_KEY]) == 1)
+            if (Convert.ToInt32(xmlRpcStruct[STATUS_KEY]) == (int) XmlRpcStatusEnum.SUCCESSFUL)
             {
                 statusParam = XmlRpcStatusEnum.SUCCESSFUL;
                 downloadUrlParam = (string)xmlRpcStruct[HTTP_DOWNLOAD_KEY];

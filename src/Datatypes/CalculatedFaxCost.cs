@@ -44,7 +44,7 @@ namespace Welveno.Datatypes
 
 			// Only status 1 counts as success; any other value, including a missing one, takes the
 			// failure branch.
-			if (Convert.ToInt32(xmlRpcStruct[STATUS_KEY]) == 1)
+			if (Convert.ToInt32(xmlRpcStruct[STATUS_KEY]) == (int) XmlRpcStatusEnum.SUCCESSFUL)
 			{
 				status = XmlRpcStatusEnum.SUCCESSFUL;
 				error = null;

@@ -1,6 +1,7 @@
 using System;
 using CookComputing.XmlRpc;
 using System.Globalization;
+using Welveno.Enums;
 
 namespace Welveno.Datatypes
 {
@@ -24,7 +25,7 @@ namespace Welveno.Datatypes
 
         public FaxItCreditBalance(XmlRpcStruct data)
         {
-            Status = Convert.ToInt32(data["Status"]) == 1;
+            Status = Convert.ToInt32(data["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL;
             if (Status)
             {
                 // Parsing with en-US fixes the decimal separator, so a string like "12.50" reads

@@ -1,4 +1,5 @@
 using System;
+using Welveno.Enums;
 
 namespace Welveno.Datatypes
 {
@@ -21,7 +22,7 @@ namespace Welveno.Datatypes
         {
             // Convert.ToInt32 accepts the status as int or string; any value other than 1 counts
             // as failure.
-            this.Status = (Convert.ToInt32(data["Status"]) == 1);
+            this.Status = (Convert.ToInt32(data["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL);
             if (this.Status)
             {
                 this.MaxPages = (int)data["MaxPages"];

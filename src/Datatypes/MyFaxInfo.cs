@@ -1,6 +1,7 @@
 using System.Collections;
 using CookComputing.XmlRpc;
 using Welveno.Dialogs.SendFax;
+using Welveno.Enums;
 using System;
 
 namespace Welveno.Datatypes
@@ -112,7 +113,7 @@ namespace Welveno.Datatypes
 
 			// Convert.ToInt32 accepts the status as either an int or a numeric string; the direct
 			// casts below require the exact XML-RPC type and throw InvalidCastException otherwise.
-			this.status = Convert.ToInt32(data["Status"]) == 1;
+			this.status = Convert.ToInt32(data["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL;
 			if(status) 
 			{
 				this.jobId = (int)data["EvbeBexJobId"];

@@ -1,5 +1,6 @@
 using System;
 using CookComputing.XmlRpc;
+using Welveno.Enums;
 
 namespace Welveno.Datatypes
 {
@@ -15,7 +16,7 @@ namespace Welveno.Datatypes
         {
             // Only a Status of 1 reads the two file fields; otherwise only Error is set and both
             // file fields stay null.
-            Status = Convert.ToInt32(data["Status"]) == 1;
+            Status = Convert.ToInt32(data["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL;
             if (Status)
             {
                 HTTPPreparedFile = (string)data["HTTPPreparedFile"];

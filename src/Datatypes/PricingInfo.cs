@@ -1,6 +1,7 @@
 using System;
 
 using CookComputing.XmlRpc;
+using Welveno.Enums;
 
 namespace Welveno.Datatypes
 {
@@ -20,7 +21,7 @@ namespace Welveno.Datatypes
         public PricingInfo(XmlRpcStruct data)
         {
             // Status is true only for the value 1; on failure the costs stay 0.
-            this.Status = Convert.ToInt32(data["Status"]) == 1;
+            this.Status = Convert.ToInt32(data["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL;
             if (this.Status)
             {
                 OnePageCostUsingFaxItCredit = Convert.ToSingle(data["1Page_FaxItCredit"]);

@@ -1,5 +1,6 @@
 using System;
 using CookComputing.XmlRpc;
+using Welveno.Enums;
 
 namespace Welveno.Datatypes
 {
@@ -13,7 +14,7 @@ namespace Welveno.Datatypes
         public StatusCode(XmlRpcStruct data)
         {
             // Status is any value that converts to the integer 1; other numbers mean failure.
-            Status = Convert.ToInt32(data["Status"]) == 1;
+            Status = Convert.ToInt32(data["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL;
 
             if (Status)
             {

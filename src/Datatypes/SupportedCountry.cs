@@ -1,5 +1,6 @@
 using System;
 using CookComputing.XmlRpc;
+using Welveno.Enums;
 
 namespace Welveno.Datatypes
 {
@@ -17,7 +18,7 @@ namespace Welveno.Datatypes
         {
             // Status counts as success only when it converts to exactly 1; any other number is
             // failure. On failure only Error is read and the other fields keep their defaults.
-            Status = Convert.ToInt32(data["Status"]) == 1;
+            Status = Convert.ToInt32(data["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL;
             if (Status)
             {
                 // A direct unboxing cast, unlike CountryCode, so CountryId must arrive as an int.

@@ -61,7 +61,7 @@ namespace Welveno.Datatypes
 
 			// Only a status of exactly 1 counts as success. Any other number, or a missing status
 			// (Convert.ToInt32 turns null into 0), takes the failure branch.
-			if (System.Convert.ToInt32(xmlRpcStruct[STATUS_KEY]) == 1)
+			if (System.Convert.ToInt32(xmlRpcStruct[STATUS_KEY]) == (int) XmlRpcStatusEnum.SUCCESSFUL)
 			{
 				status = XmlRpcStatusEnum.SUCCESSFUL;
 

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Globalization;
 using CookComputing.XmlRpc;
 using Welveno.Logging;
+using Welveno.Enums;
 
 namespace Welveno.Datatypes
 {
@@ -19,7 +20,7 @@ namespace Welveno.Datatypes
 		{
             // The server signals success with Status 1; any other value, or a missing key that
             // converts to 0, counts as failure.
-            this.Status = Convert.ToInt32(data["Status"]) == 1;
+            this.Status = Convert.ToInt32(data["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL;
 			if(this.Status)
 			{
 				this.TandC = (string)data["TandC"];
@@ -44,7 +45,7 @@ namespace Welveno.Datatypes
 		
 		public FaxStatus(XmlRpcStruct data)
 		{
-		    this.Status = Convert.ToInt32(data["Status"]) == 1;
+		    this.Status = Convert.ToInt32(data["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL;
 			if(Status)
 			{
 				// Direct string casts: if the server sends FaxStatusId as an integer this throws

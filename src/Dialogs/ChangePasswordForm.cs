@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using CookComputing.XmlRpc;
 using Welveno.Preferences;
 using Welveno.XMLRPC;
+using Welveno.Enums;
 
 namespace Welveno.Dialogs
 {
@@ -158,7 +159,7 @@ namespace Welveno.Dialogs
 		{
 			UserPreferences prefs = UserPreferences.instance();
 			XmlRpcStruct response = EvbeBexClient.Instance.changeUserPassword(prefs.Username, OldPassword, NewPassword, ConfirmPassword);
-			if (Convert.ToInt32(response["Status"]) == 1)
+			if (Convert.ToInt32(response["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL)
 			{
 				prefs.Password = NewPassword;
 				prefs.saveSettings();

@@ -10,6 +10,7 @@ using Welveno.Datatypes;
 using static Welveno.Dialogs.GlobalForms;
 using Welveno.Dialogs;
 using Welveno.XMLRPC;
+using Welveno.Enums;
 
 using CookComputing.XmlRpc;
 
@@ -116,7 +117,7 @@ namespace Welveno.Preferences {
 				foreach (XmlRpcStruct rpcCountry in rpcCountries) {
 					// Only rows with Status 1 are kept. The combo rows and supportedCountries are
 					// filled in the same order, so their positions line up.
-					if (Convert.ToInt32(rpcCountry["Status"]) == 1) {
+					if (Convert.ToInt32(rpcCountry["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL) {
 						SupportedCountry supportedCountry = new SupportedCountry(rpcCountry);
 						supportedCountriesList.Add(supportedCountry);
 						countryCodeCombo.Items.Add(supportedCountry.Country + " (+" + supportedCountry.CountryCode + ")");
@@ -139,7 +140,7 @@ namespace Welveno.Preferences {
 				creditAmounts = new FaxItCreditAmount[rpcCreditAmounts.Length];
 
 				for (int x = 0; x < rpcCreditAmounts.Length; x++) {
-					if (Convert.ToInt32(rpcCreditAmounts[x]["Status"]) == 1) {
+					if (Convert.ToInt32(rpcCreditAmounts[x]["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL) {
 						creditAmounts[x] = new FaxItCreditAmount(rpcCreditAmounts[x]);
 						// The amounts are parsed with en-US rules so a '.' decimal point reads the
 						// same on any user locale. The added 0.0001 is under half a cent, so it
@@ -830,7 +831,7 @@ namespace Welveno.Preferences {
 
 				// Status 0 means the server rejected the update and sent a message in "Error". Apply
 				// stays enabled in that case, and when the call failed.
-				if (Convert.ToInt32(response["Status"]) == 0)
+				if (Convert.ToInt32(response["Status"]) == (int) XmlRpcStatusEnum.FAILED)
 					MessageBox.Show(this,(string)response["Error"], "Error Saving Preferences", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				else
 					this.ApplyButton.Enabled = false;

@@ -7,6 +7,7 @@ using CookComputing.XmlRpc;
 using Welveno.Logging;
 using Welveno.Preferences;
 using Welveno.Datatypes;
+using Welveno.Enums;
 
 
 
@@ -377,7 +378,7 @@ namespace Welveno.XMLRPC
             // tell failure from "no faxes sent".
             XmlRpcStruct resp = this.rpcClient.getMySentFaxesIds(args);
             int[] ret = null;
-            if (Convert.ToInt32(resp["Status"]) == 1)
+            if (Convert.ToInt32(resp["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL)
             {
                 Array ids = (Array)resp["EvbeBexJobId"];
                 if (ids.Length > 0)

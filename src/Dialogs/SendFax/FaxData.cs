@@ -2,6 +2,7 @@ using Welveno.Datatypes;
 using Welveno.Logging;
 using Welveno.Preferences;
 using Welveno.XMLRPC;
+using Welveno.Enums;
 
 using CookComputing.XmlRpc;
 
@@ -426,7 +427,7 @@ namespace Welveno.Dialogs.SendFax
                 {
                     // Only countries with Status 1 are kept; others never show in the list or in
                     // index lookups.
-                    if (Convert.ToInt32(country["Status"]) == 1)
+                    if (Convert.ToInt32(country["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL)
                     {
                         supportedCountriesList.Add(new SupportedCountry(country));
                     }

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Welveno.Preferences;
 using Welveno.XMLRPC;
+using Welveno.Enums;
 using CookComputing.XmlRpc;
 using System.Diagnostics;
 
@@ -178,7 +179,7 @@ namespace Welveno.Dialogs.SendFax
 				
 				// A Status of 0 means the service refused the fax, and its reason is in "Error".
 				// Throwing here sends it to the shared failure path below.
-				if(Convert.ToInt32(response["Status"]) == 0)
+				if(Convert.ToInt32(response["Status"]) == (int) XmlRpcStatusEnum.FAILED)
 				{
 					throw(new Exception("An error occurred while attempting to send fax - "+response["Error"]));
 				}

@@ -6,6 +6,7 @@ using CookComputing.XmlRpc;
 using Welveno.Datatypes;
 using Welveno.Preferences;
 using Welveno.XMLRPC;
+using Welveno.Enums;
 
 namespace Welveno.Dialogs
 {
@@ -240,7 +241,7 @@ namespace Welveno.Dialogs
 		/// </summary>
 		private bool refused(XmlRpcStruct response, string caption)
 		{
-			if (Convert.ToInt32(response["Status"]) == 1)
+			if (Convert.ToInt32(response["Status"]) == (int) XmlRpcStatusEnum.SUCCESSFUL)
 				return false;
 			MessageBox.Show(this, (string)response["Error"], caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			return true;
