@@ -787,12 +787,12 @@ namespace Welveno.Dialogs.AddFaxCredit
 
 		private void securityLabel_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
-			System.Diagnostics.Process.Start("https://seal.godaddy.com/verifySeal?sealID=YOUR_SEAL_ID");
+			System.Diagnostics.Process.Start(MainApplicationUI.SecurityVerificationURL);
 		}
 
 		private void securePicture_Click(object sender, EventArgs e)
 		{
-			System.Diagnostics.Process.Start("https://seal.godaddy.com/verifySeal?sealID=YOUR_SEAL_ID");
+			System.Diagnostics.Process.Start(MainApplicationUI.SecurityVerificationURL);
 
 		}
 

@@ -727,7 +727,7 @@ namespace Welveno.Dialogs.CreateNewAccount {
 
         private void securePicture_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("https://seal.godaddy.com/verifySeal?sealID=YOUR_SEAL_ID");
+            System.Diagnostics.Process.Start(MainApplicationUI.SecurityVerificationURL);
         }
 	}
 }
