@@ -166,12 +166,12 @@ namespace Welveno.Preferences {
 			UserPreferences preferenceData = UserPreferences.instance();
 			preferenceData.reloadSettings();
 
-			currentUserValue.Text = preferenceData.Username.Equals("") ? "" : preferenceData.Username;
-			nameBox.Text = preferenceData.Name.Equals("") ? "" : preferenceData.Name;
-			companyBox.Text = preferenceData.BusinessName.Equals("") ? "" : preferenceData.BusinessName;
-			phoneBox.Text = preferenceData.PrimaryPhone.Equals("") ? "" : preferenceData.PrimaryPhone;
-			faxBox.Text = preferenceData.PrimaryFax.Equals("") ? "" : preferenceData.PrimaryFax;
-			emailBox.Text = preferenceData.EmailAddress.Equals("") ? "" : preferenceData.EmailAddress;
+			currentUserValue.Text = preferenceData.Username;
+			nameBox.Text = preferenceData.Name;
+			companyBox.Text = preferenceData.BusinessName;
+			phoneBox.Text = preferenceData.PrimaryPhone;
+			faxBox.Text = preferenceData.PrimaryFax;
+			emailBox.Text = preferenceData.EmailAddress;
 
 			// Wait for the download to finish
 			countryCodeDownloadThread.Join();
@@ -184,7 +184,7 @@ namespace Welveno.Preferences {
 
 			disableCoverLetterCheckbox.Checked = preferenceData.DisableAutoCoverPage;
 			alternateEmailCheckbox.Checked = preferenceData.UseAltEmailAddress;
-			altEmailBox.Text = preferenceData.AltEmailAddress.Equals("") ? "" : preferenceData.AltEmailAddress;
+			altEmailBox.Text = preferenceData.AltEmailAddress;
 
 			// Wait for the thread to finish
 			creditAmountsDownloadThread.Join();
@@ -193,11 +193,11 @@ namespace Welveno.Preferences {
 			if (creditAmountCombo.Items.Count > preferenceData.TopUpAmountIndex)
 				creditAmountCombo.SelectedIndex = preferenceData.TopUpAmountIndex;
 
-			ccAddressBox.Text = preferenceData.BillingAddress.Equals("") ? "" : preferenceData.BillingAddress;
-			ccCityBox.Text = preferenceData.BillingCity.Equals("") ? "" : preferenceData.BillingCity;
-			ccStateDropDown.SelectedItem = preferenceData.BillingState.Equals("") ? "" : preferenceData.BillingState;
-			ccNameBox.Text = preferenceData.BillingName.Equals("") ? "" : preferenceData.BillingName;
-			ccZipBox.Text = preferenceData.BillingZipCode.Equals("") ? "" : preferenceData.BillingZipCode;
+			ccAddressBox.Text = preferenceData.BillingAddress;
+			ccCityBox.Text = preferenceData.BillingCity;
+			ccStateDropDown.SelectedItem = preferenceData.BillingState;
+			ccNameBox.Text = preferenceData.BillingName;
+			ccZipBox.Text = preferenceData.BillingZipCode;
 		}
 		#region general Dispose/InitializeComponent stuff
 		/// <summary>
