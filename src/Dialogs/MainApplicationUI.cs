@@ -991,16 +991,15 @@ namespace Welveno.Dialogs
         /// here run on the download thread.
         /// </summary>
         private void InitAllForms() {
-            var changePwd = GlobalForms.ChangePasswordFrm;
-            var termsAndConditions = GlobalForms.TermsAndConditionsFrm;
-            var supportedFiles = GlobalForms.SupportedFilesFrm;
-            var faxInfo = GlobalForms.FaxInfoFrm;
-            var myFaxes = GlobalForms.ViewMyFaxesFrm;
-            var preferences = GlobalForms.PreferencesFrm;
-            var setupAccount = GlobalForms.SetupAccountFrm;
-            var addCredit = GlobalForms.AddFaxItCreditFrm;
-            var sendFax = GlobalForms.SendFaxFrm;
-            var sendFax_FaxInfo = GlobalForms.FaxInfoFrm;
+            _ = GlobalForms.ChangePasswordFrm;
+            _ = GlobalForms.TermsAndConditionsFrm;
+            _ = GlobalForms.SupportedFilesFrm;
+            _ = GlobalForms.FaxInfoFrm;
+            _ = GlobalForms.ViewMyFaxesFrm;
+            _ = GlobalForms.PreferencesFrm;
+            _ = GlobalForms.SetupAccountFrm;
+            _ = GlobalForms.AddFaxItCreditFrm;
+            _ = GlobalForms.SendFaxFrm;
         }
 
         public void EnableControls()
