@@ -363,10 +363,10 @@ namespace Welveno.Dialogs.SendFax
 					{
 						bool match = false;
 
-						foreach(ListViewItem item2 in fileList.Items)
+						foreach(ListViewItem listedItem in fileList.Items)
 						{
 							// Exact, case-sensitive comparison against the rebuilt path.
-							match = fileName.Equals(item2.SubItems[2].Text + Path.DirectorySeparatorChar + item2.SubItems[0].Text);
+							match = fileName.Equals(listedItem.SubItems[2].Text + Path.DirectorySeparatorChar + listedItem.SubItems[0].Text);
 							if(match) break;
 						}
 						if(match == false) fileList.Items.Add(item); 
