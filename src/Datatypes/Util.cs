@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Globalization;
 using CookComputing.XmlRpc;
 using Welveno.Logging;
